@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+using VallaVio;
+
+namespace VallaVio
+{
+    public class TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT : BmiAnswerPacket {
+        public TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
+            : base((byte)BMI_answer_messages.Event_cancel_discover_remote_device_status) {
+
+            if (data.Length - 7 != 0)
+                return;
+
+            offset = base.Initialise(data);
+            if (offset < 0) return;
+
+            isValid = true;
+        }
+
+        public override List<string> Debug() {
+            List<string> l = new List<string>() {
+            };
+            
+            return l;
+        }
+    }
+}

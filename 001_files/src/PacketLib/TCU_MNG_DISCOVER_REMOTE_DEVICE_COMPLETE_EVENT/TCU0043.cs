@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+
+using VallaVio;
+
+namespace VallaVio
+{
+    public class TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT : BmiAnswerPacket {
+        public TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT(byte[] data)
+            : base((byte)BMI_answer_messages.Event_Discovert_Remote_Deviced_Complete) {
+
+            offset = base.Initialise(data);
+            if (offset < 0) return;
+
+            isValid = true;                
+        }
+
+        public override List<string> Debug() {
+            return new List<string>(){
+                "none"
+            };
+        }
+    }
+
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+using VallaVio;
+
+namespace VallaVio
+{
+    public class TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT : BmiAnswerPacket {
+        public BdAddress Bd_addr { get; private set; }
+        public int Class_of_Device { get; private set; }
+        public int Length_of_Device_Name { get; private set; } // max 248
+        public string Device_Name { get; private set; }
+
+        public TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
+            : base((byte)BMI_answer_messages.Event_Discovert_Remote_Device_Result) {
+
+            if (data.Length - 7 < 10 || data.Length - 7 > 34)
+                return;
+
+            offset = base.Initialise(data);
+            if (offset < 0) return;
+
+            int i = 0;
+            Bd_addr = new BdAddress(buf, offset + i);
+            i += Bd_addr.Length;
+            Class_of_Device = ((int)(buf[offset + i])) << 16 | ((int)(buf[offset + i + 1])) << 8 | ((int)(buf[offset + i + 2]));
+            i += 3;
+            Length_of_Device_Name = (int)(buf[offset + i]);
+            i++;
+            if (buf.Length - (offset + i) < Length_of_Device_Name)
+                return;
+            if (Length_of_Device_Name != 0)
+                Device_Name = Encoding.UTF8.GetString(buf, offset + i, Length_of_Device_Name);
+            else
+                Device_Name = "(unnamed)";
+
+            isValid = true;
+        }
+
+        public override List<string> Debug() {
+            List<string> l = new List<string>() {
+                "Bd_addr: " + Bd_addr.ToString(),
+                "Class_of_Device: " + String.Format("0x{0:x2}", Class_of_Device),
+                "Length_of_Device_Name: " + Length_of_Device_Name,
+            };
+
+            if (Length_of_Device_Name != 0)
+                l.Add("Device_Name: '" + Device_Name + "'");
+            
+            return l;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+//<summary>Vendor specific packet</sumary>
+
+namespace VallaVio
+{
+	public class TCU_MNG_M2_SET_REQ : GenericPacket
+	{
+		public TCU_MNG_M2_SET_REQ() :
+		base(0xEF, 0x01)
+		{
+		}
+		
+		public int Init(byte Information_Id, int len)
+		{
+			int offset = Initialise(5 + len);
+			buf[offset] = (byte)Information_IdEnum.TCU_Configure_Single_Instance;
+			buf[offset + 1] = Information_Id;
+			buf[offset + 2] = (byte)0xFF;
+			buf[offset + 3] = (byte)0x10;
+			buf[offset + 4] = (byte)len;
+			return offset + 5;
+		}
+	}
+}

@@ -1,0 +1,19 @@
+namespace VallaVio
+{
+	public class TCU_SPP_DATA_SEND_EVENT : SppAnswerPacket
+	{
+		public TCU_SPP_DATA_SEND_EVENT(byte[] data)
+			: base((int)SPPPacketType.TCU_SPP_SENT_DATA_EVENT)
+		{
+			if (data.Length - 7 != 0)
+				return;
+
+			offset = Initialise(0);
+
+			if (offset < 0)
+				return;
+
+			isValid = true;
+		}
+	}
+}
