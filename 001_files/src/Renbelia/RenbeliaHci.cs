@@ -67,6 +67,10 @@ namespace VallaVio
                     {
                         response = new TCU_HCI_LOC_DBUS_WRITE_RESP(data);
                     }
+                    else if (ocf == 0x93)
+                    {
+                        response = new TCU_HCI_UART_RTSCTS_CONTROL_RESP(data);
+                    }
 
                     else if (ocf == 0xA0)
                     {

@@ -6,6 +6,11 @@ namespace VallaVio
 {
 	public class GenericHciPacket
 	{
+		public enum Events
+		{
+			Command_Complete = 0x0E,
+			Command_Status = 0x0F,
+		}
 		protected byte[] buf;
 		public int Init(byte id, int len)
 		{

@@ -7,7 +7,7 @@ namespace VallaVio
 
         
 
-        protected SppPacket(byte OpCode) : base((byte)TCU_packet_sink.SPP, OpCode) {
+        protected SppPacket(byte OpCode) : base((byte)Constants_ServiceID.SPP, OpCode) {
             
         }
 

@@ -5,7 +5,7 @@ namespace VallaVio
     {
         protected int offset;
 
-        protected VendorPacket(byte OpCode) : base((byte)TCU_packet_sink.VENDOR, OpCode) {
+        protected VendorPacket(byte OpCode) : base((byte)Constants_ServiceID.Vendor, OpCode) {
             
         }
 

@@ -11,7 +11,7 @@ namespace VallaVio
         public BdAddress Bd_addr { get; private set; }
 
         public HCI_IO_Capability_Request_Event(byte[] data)
-            : base((byte)BMI_answer_messages.Event_Pin_Code_Request) {
+            : base((byte)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT) {
 
             if (data.Length - 7 < 3)
                 return;

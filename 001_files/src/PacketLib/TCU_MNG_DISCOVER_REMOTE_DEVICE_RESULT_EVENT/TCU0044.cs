@@ -13,7 +13,7 @@ namespace VallaVio
         public string Device_Name { get; private set; }
 
         public TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
-            : base((byte)BMI_answer_messages.Event_Discovert_Remote_Device_Result) {
+            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
 
             if (data.Length - 7 < 10 || data.Length - 7 > 34)
                 return;

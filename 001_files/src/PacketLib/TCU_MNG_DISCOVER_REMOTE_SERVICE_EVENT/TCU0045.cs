@@ -18,7 +18,7 @@ namespace VallaVio
         public List<byte> Spp_Server_Channel { get; private set; }
 
         public TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT(byte[] data)
-            : base((byte)BMI_answer_messages.Event_Discovert_Remote_Service) {
+            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT) {
             
             offset = base.Initialise(data);
             if (offset < 0) return;

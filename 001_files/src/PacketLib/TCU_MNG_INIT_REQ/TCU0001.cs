@@ -12,7 +12,7 @@ namespace VallaVio
         private string Device_Name;
 
         public TCU_MNG_INIT_REQ(string name)
-            : base((byte)BMI_packet_ids.TcuMngInitReq) {
+            : base((byte)Constant_BmiOpCodes.TCU_MNG_INIT_REQ) {
 
             Supported_Profiles = 0x04; // SPP Only supported
             Length_of_Device_Name = Encoding.UTF8.GetByteCount(name);

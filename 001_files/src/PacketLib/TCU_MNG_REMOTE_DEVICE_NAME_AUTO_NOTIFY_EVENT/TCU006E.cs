@@ -11,7 +11,7 @@ namespace VallaVio
         public string Device_Name { get; private set; }
 
         public TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT(byte[] data)
-            : base((byte)BMI_answer_messages.Event_remote_device_name_auto_notify) {
+            : base((byte)Constant_BmiOpCodes.TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT) {
 
             if (data.Length - 7 < 7 || data.Length - 7 > 255)
                 return;

@@ -14,13 +14,13 @@ namespace VallaVio
 		public int Rssi { get { return _rssi; } private set { _rssi = value; } }
 
 		public TCU_MNG_READ_RSSI_RESP()
-			: base((int)TCU_MNG_READ_Enum.TCU_MNG_READ_RSSI_RESP)
+			: base((int)Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
 		{
 
 		}
 
 		public TCU_MNG_READ_RSSI_RESP(byte[] data)
-			: base((int)TCU_MNG_READ_Enum.TCU_MNG_READ_RSSI_RESP)
+			: base((int)Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
 		{
 			var dataLength = data.Length - 7;
 			if (dataLength != 9)
