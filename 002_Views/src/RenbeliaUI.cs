@@ -321,7 +321,7 @@ namespace EasySPP
     }
 
     private void hTCU_MNG_CONNECTION_STATUS_EVENT(VallaVio.TCU_MNG_CONNECTION_STATUS_EVENT ev)
-    { if (ev.Status.IsEqual(RenbeliaStatus.ErrorCode.MNG_ERR_TERMINATED_BY_USER_REQ))
+    { if (ev.Status.IsEqual(RenbeliaStatus.ErrorCode.LinkKeyFailure))
       {
         Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
         {
@@ -332,16 +332,16 @@ namespace EasySPP
               return;
         } } ));
       }
-      else if (ev.Connection_Status.Status==RenbeliaConnectionStatus.Code.STATUS_IDLE)
+      else if (ev.Connection_Status.Status==RenbeliaConnectionStatus.Code.Disconnected)
       { UpdateState (RenbeliaEvent.MngDisconnect, "Disconnect on management layer");
       }
-      else if (ev.Connection_Status.Status==RenbeliaConnectionStatus.Code.STATUS_COMMAND_MODE)
+      else if (ev.Connection_Status.Status==RenbeliaConnectionStatus.Code.ConnectionFailure)
       { if (ev.Status.IsEqual ((RenbeliaStatus.ErrorCode)132))
         {
           UpdateState (RenbeliaEvent.PinRequestFail, "PIN code failure");
           return;
       } }
-      else if (ev.Connection_Status.Status == RenbeliaConnectionStatus.Code.STATUS_DISCOVERY_REMOTE_MODE)
+      else if (ev.Connection_Status.Status == RenbeliaConnectionStatus.Code.LinkKey)
       {
         Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
         {
@@ -441,7 +441,7 @@ namespace EasySPP
     }
 
     private void hTCU_SPP_CONNECT_EVENT( VallaVio.TCU_SPP_CONNECT_EVENT ev)
-    { if (ev.Status.IsEqual (RenbeliaStatus.ErrorCode.MSM_SUCCESS))
+    { if (ev.Status.IsEqual (RenbeliaStatus.ErrorCode.Successful))
       { ConnectedAddress = ev.Bd_addr;
         UpdateState( RenbeliaEvent.SppConnectSuccess, "SPP connection succeeeded");
       }
@@ -523,7 +523,7 @@ namespace EasySPP
           { UpdateState(RenbeliaEvent.CmdFail, ret.Msg);
             return;
           }
-          ret = RenbeliaHci.Select(RenbeliaUart, ref V, ref B);
+          ret = RenbeliaHci.Select(RenbeliaUart, out V, out B);
           if (!ret.Code)
           { UpdateState(RenbeliaEvent.CmdFail, ret.Msg);
             return;
@@ -710,7 +710,7 @@ namespace EasySPP
           }
           TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT ev;
           ServiceDiscoveryQueue.TryTake(out ev, -1);
-          if (!ev.Status.IsEqual(RenbeliaStatus.ErrorCode.MSM_SUCCESS))
+          if (!ev.Status.IsEqual(RenbeliaStatus.ErrorCode.Successful))
           { UpdateState(RenbeliaEvent.DiscoverRemoteServiceFail, "Service discovery failed");
             return;
           }
@@ -846,7 +846,7 @@ namespace EasySPP
     {
       rssi = 0;
       if (!RenbeliaStateMachine.IsInState ("Connected")) return false;
-      var ret = RenbeliaSpp.TCU_MNG_READ_RSSI_REQ( ConnectedAddress, ref rssi);
+      var ret = RenbeliaSpp.TCU_MNG_READ_RSSI_REQ( ConnectedAddress, out rssi);
       if (!ret.Code)
       { return false;
       }

@@ -24,13 +24,16 @@ namespace EasySPP
 		}
 		void HandlerLoaded(object sender, RoutedEventArgs e)
 		{
+			if (RenbeliaUI.Address != null)
+				DA.Text = RenbeliaUI.Address.ToString();
 		}
 		void ClickInit(object sender, RoutedEventArgs e)
 		{
 			bool updateEeprom = false;
 			if(CheckBoxUpdateInEeprom.IsChecked == true)
 				updateEeprom = true;
-			
+			if (DA.MaskCompleted)
+				RenbeliaUI.Address = new BdAddress(DA.Text);
 			RenbeliaUI.Init(updateEeprom);
 		}
 	}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EasySPP
+{
+    public partial class App : Application
+    {
+    }
+}
