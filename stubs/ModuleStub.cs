@@ -181,6 +181,7 @@ namespace RenbeliaModuleStub
             TcuMode = false;
             Reset();
             ResetTcu();
+            LeReady = Advertising = LeConnected = false;
         }
 
         // HCI reset: the BD address comes from the EEPROM when one is stored there

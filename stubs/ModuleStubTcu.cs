@@ -66,6 +66,10 @@ namespace RenbeliaModuleStub
                 Accept(f);
                 Frame(VEN, (byte)(op | 0x40), 0x14, p[1], M2Answer(p[1], p.Skip(5).ToArray()));
             }
+            else if (service == LE)
+                LowEnergy(op, p);
+            else if (service == SMP && op == 0x01 && LeConnected)
+                SecurityReply();
             // no answer to other services
         }
 
