@@ -65,7 +65,7 @@ namespace EasySPP.Tests
         public void InitFailsWithNoModuleAnswering()
         {
             var uart = new RenbeliaUart();
-            uart.Init(StartPort("python3", "-c \"import os, pty, time; m, s = pty.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\""), 115200);
+            uart.Init(SilentPort(), 115200);
 
             Assert.False(Init(new RenbeliaBle(), uart).Code);
         }

@@ -324,7 +324,7 @@ namespace EasySPP.Tests
         [Fact]
         public void NoModuleOnThePort()
         {
-            string port = StartPort("python3", "-c \"import os, pty, time; m, s = pty.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\"");
+            string port = SilentPort();
 
             var e = new RenbeliaUart().Init(port, 115200);
 

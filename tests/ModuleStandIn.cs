@@ -34,6 +34,12 @@ namespace EasySPP.Tests
             var l = p.StandardOutput.ReadLine(); if (string.IsNullOrEmpty(l)) throw new Exception(p.StandardError.ReadToEnd()); return l;
         }
 
+        // a pseudo-terminal that nothing answers on
+        internal static string SilentPort()
+        {
+            return StartPort("python3", "-c \"import os, pty, time; m, s = pty.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\"");
+        }
+
         public readonly string Port;
         public readonly RenbeliaUart Uart = new RenbeliaUart();
         public readonly RenbeliaHci Hci;
