@@ -812,6 +812,7 @@ namespace EasySPP
       }
       else
       {
+        IsSending = true;
         var len = xfer_buf.Length>RenbeliaHci.Version.MaxDataLength ? RenbeliaHci.Version.MaxDataLength : xfer_buf.Length;
         xfer_offset = len;
         var ret = RenbeliaSpp.TCU_SPP_DATA_TRANSFER_REQ( xfer_buf, 0, len);
