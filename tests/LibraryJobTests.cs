@@ -40,12 +40,12 @@ namespace EasySPP.Tests
             var chosen = new BdAddress("00:1B:DC:0F:00:42");
 
             Ok(m.Hci.Init(chosen));
-            m.Uart.Exit();
+            m.PowerCycle();
             Assert.Equal(factory.ToString(), m.Select(out firmware).ToString());
 
             Ok(m.Hci.UpdateAddress(chosen));
             Ok(m.Hci.Init(chosen));
-            m.Uart.Exit();
+            m.PowerCycle();
             Assert.Equal(chosen.ToString(), m.Select(out firmware).ToString());
 
             m.Init(chosen);

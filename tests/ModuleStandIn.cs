@@ -26,21 +26,24 @@ namespace EasySPP.Tests
         }
 
         // a process that prints a port name, then keeps it
-        internal static string StartPort(string program, string arguments)
+        internal static Process StartPort(string program, string arguments, out string port)
         {
             var p = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             lock (Running)
                 Running.Add(p);
-            var l = p.StandardOutput.ReadLine(); if (string.IsNullOrEmpty(l)) throw new Exception(p.StandardError.ReadToEnd()); return l;
+            port = p.StandardOutput.ReadLine(); if (string.IsNullOrEmpty(port)) throw new Exception(p.StandardError.ReadToEnd()); return p;
         }
 
         // a pseudo-terminal that nothing answers on
         internal static string SilentPort()
         {
-            return StartPort("python3", "-c \"import os, pty, time; m, s = pty.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\"");
+            string port;
+            StartPort("python3", "-c \"import os, pty, time; m, s = pty.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\"", out port);
+            return port;
         }
 
         public readonly string Port;
+        readonly Process Stub;
         public readonly RenbeliaUart Uart = new RenbeliaUart();
         public readonly RenbeliaHci Hci;
         public readonly RenbeliaSpp Spp;
@@ -50,7 +53,7 @@ namespace EasySPP.Tests
         public Module(params string[] args)
         {
             string stub = Path.Combine(Path.GetDirectoryName(typeof(Module).Assembly.Location), "RenbeliaModuleStub.exe");
-            Port = StartPort("mono", string.Join(" ", new[] { stub }.Concat(args).Select(a => "\"" + a + "\"")));
+            Stub = StartPort("mono", string.Join(" ", new[] { stub }.Concat(args).Select(a => "\"" + a + "\"")), out Port);
 
             // as in RenbeliaUI: the Pan1026 device, the loggers and the event handlers
             Hci = new RenbeliaHci(new RenbeliaDevice { Name = "Pan1026", DeviceAddress = 160, EepromSize = 1, NumberOfWritableInWriteCycle = 0, MaximumBytesPerWriteCycle = 0, AddressBitLength = 1 });
@@ -125,6 +128,13 @@ namespace EasySPP.Tests
         public static void Ok(RenbeliaError e)
         {
             Assert.True(e.Code, e.Msg);
+        }
+
+        // RenbeliaUart.Exit; returns once the stand-in has taken it as a power cycle
+        public void PowerCycle()
+        {
+            Uart.Exit();
+            Assert.Equal("power cycle", Stub.StandardOutput.ReadLine());
         }
 
         // RenbeliaUI.Select
