@@ -165,6 +165,7 @@ namespace EasySPP.Tests
                 Ok(m.Spp.TCU_MNG_CONNECTION_ACCEPT_REQ(0, m.Next<TCU_MNG_CONNECTION_REQUEST_EVENT>().Bd_addr, new LinkKey()));
                 Ok(m.Spp.TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Reply(m.Next<HCI_IO_Capability_Request_Event>().Bd_addr, 2, 3));
                 BdAddress remote = m.Next<HCI_IO_User_Passkey_Request_Event>().Bd_addr;
+                Assert.False(m.Spp.TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply(remote, "").Code);
                 Ok(passkey == null
                     ? m.Spp.TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Negative_Reply(remote)
                     : m.Spp.TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply(remote, passkey));
@@ -339,11 +340,31 @@ namespace EasySPP.Tests
 
             var unanswered = m.Spp.TCU_MNG_CUSTOM_COMMAND(PacketTests.Frame(0xE9, 0x01));
             var unknown = m.Spp.TCU_MNG_CUSTOM_COMMAND(PacketTests.Frame(0xE1, 0x0B));
+            var unknownService = m.Spp.TCU_MNG_CUSTOM_COMMAND(PacketTests.Frame(0xD1, 0x01));
+            var unknownHciCommand = m.Spp.TCU_MNG_CUSTOM_COMMAND(PacketTests.Frame(0xE1, 0x3D, 0x03, 0x0C, 0x00));
 
             Assert.False(unanswered.Code);
             Assert.Contains("Timeout", unanswered.Msg);
             Assert.False(unknown.Code);
             Assert.True(m.Logged("!!! Unknown MNG event 0x8b"));
+            Assert.Contains("Timeout", unknownService.Msg);
+            Assert.Contains("Timeout", unknownHciCommand.Msg);
+            Ok(m.Spp.TCU_MNG_SET_SCAN_REQ(false, false));
+        }
+
+        [Fact]
+        public void AnswerThatComesAfterItsTimeoutIsNotTakenForTheNextRequest()
+        {
+            var m = Initialised();
+            Ok(m.Spp.TCU_MNG_M2_GENERAL_WRITE_EEPROM(0x40, new byte[] { 1, 2 }));
+            Ok(m.Spp.TCU_MNG_M2_GENERAL_WRITE_EEPROM(0x60, new byte[] { 7, 6 }));
+            var data = new byte[2];
+
+            m.Stall(() => Assert.False(m.Spp.TCU_MNG_M2_GENERAL_READ_EEPROM(0x60, ref data).Code));
+            Thread.Sleep(500);
+
+            Ok(m.Spp.TCU_MNG_M2_GENERAL_READ_EEPROM(0x40, ref data));
+            Assert.Equal(new byte[] { 1, 2 }, data);
             Ok(m.Spp.TCU_MNG_SET_SCAN_REQ(false, false));
         }
     }

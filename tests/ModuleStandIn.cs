@@ -137,6 +137,14 @@ namespace EasySPP.Tests
             Assert.Equal("power cycle", Stub.StandardOutput.ReadLine());
         }
 
+        // the stand-in is stopped during the action, as a module too busy to answer; then it answers what came meanwhile
+        public void Stall(Action action)
+        {
+            Process.Start("kill", "-STOP " + Stub.Id).WaitForExit();
+            action();
+            Process.Start("kill", "-CONT " + Stub.Id).WaitForExit();
+        }
+
         // RenbeliaUI.Select
         public BdAddress Select(out string firmware)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using VallaVio;
 using Xunit;
 
@@ -57,6 +58,28 @@ namespace EasySPP.Tests
             Assert.False(tooShort.Code);
             Assert.False(wrongLength.Code);
             Assert.Contains("length", wrongLength.Msg);
+        }
+
+        [Fact]
+        public void RequestsAreAsLongAsTheyDeclare()
+        {
+            // a user confirmation reply: opcode (2), the parameter length it declares, then the parameters
+            foreach (GenericPacket reply in new GenericPacket[] { new TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Request_Reply(Module.Phone), new TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Negative_Reply(Module.Phone) })
+            {
+                byte[] b = reply.ToBytes();
+                Assert.Equal(10 + b[9], b.Length);
+            }
+            // without a link key, service discovery says that no valid link key follows
+            Assert.Equal(new TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(0, Module.Phone, new LinkKey()).ToBytes(), new TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(0, Module.Phone).ToBytes());
+        }
+
+        [Fact]
+        public void AddressesWithTheSameBytesAreOneKey()
+        {
+            var paired = new HashSet<BdAddress> { new BdAddress("00:1B:DC:00:00:02") };
+
+            Assert.Contains(new BdAddress("00:1B:DC:00:00:02"), paired);
+            Assert.DoesNotContain(new BdAddress("00:1B:DC:00:00:03"), paired);
         }
     }
 }

@@ -47,6 +47,9 @@ namespace VallaVio
         /// <param name="response">instance of response from Renbelia</param>
         private RenbeliaError Execute(GenericPacket request, ref GenericPacket response)
         {
+            // a response that came after its request had timed out answers no request
+            GenericPacket stale;
+            while (Done.TryTake(out stale)) { }
             LogRequest(request);
                                                             bool ret = Uart.Send(request.ToBytes());
                                                             if (!ret)
@@ -358,6 +361,7 @@ namespace VallaVio
                                                     UartTransportPacket utp6 = new UartTransportPacket();
                                                     utp6.Initialise(input);
                                                     LogMessage("Unknown TCU_MNG_SSP_SET_RESP " + string.Format("0x{0:x2}", input[12]) + " " + string.Format("0x{0:x2}", input[13]) + " received", utp6);
+                                                    continue;
                                                                                 }
                                                     break;
                                                                             default:
@@ -372,6 +376,7 @@ namespace VallaVio
                                                     UartTransportPacket utp7 = new UartTransportPacket();
                                                     utp7.Initialise(input);
                                                     LogMessage("Unknown service ID " + string.Format("0x{0:x2} ", input[3]) + " received", utp7);
+                                                    continue;
                                                                     }
                                                                     Done.Add(response);
                                                                 }
@@ -511,7 +516,9 @@ namespace VallaVio
 
         public RenbeliaError TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply(BdAddress Bd_Addr, string PassKey)
         {
-            uint pk = uint.Parse(PassKey);
+            uint pk;
+                                                            if (!uint.TryParse(PassKey, out pk))
+                                                                return new RenbeliaError(false, "Passkey must be a number");
             TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply request = new TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply(Bd_Addr, pk);
             GenericPacket response = new TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply();
 
@@ -584,6 +591,9 @@ namespace VallaVio
             TCU_MNG_M2_GENERAL_READ_EEPROM_REQ request = new TCU_MNG_M2_GENERAL_READ_EEPROM_REQ(DeviceAddress, BitLength, Address, Data);
             GenericPacket response = new TCU_ACCEPT(request);
 
+            // an event that came after its request had timed out belongs to no read
+            TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT stale;
+            while (TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT_Queue.TryTake(out stale)) { }
             RenbeliaError err = Execute(request, ref response);
             if (!err.Code)
                 return err;
@@ -618,6 +628,9 @@ namespace VallaVio
             TCU_MNG_M2_GENERAL_WRITE_EEPROM_REQ request = new TCU_MNG_M2_GENERAL_WRITE_EEPROM_REQ(DeviceAddress, BitLength, Address, Data);
             GenericPacket response = new TCU_ACCEPT(request);
 
+            // an event that came after its request had timed out belongs to no write
+            TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT stale;
+            while (TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT_Queue.TryTake(out stale)) { }
             RenbeliaError err = Execute(request, ref response);
             if (!err.Code)
                 return err;

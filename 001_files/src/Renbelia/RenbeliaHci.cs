@@ -114,6 +114,8 @@ namespace VallaVio
                         else
                             response = new TCU_HCI_M2_MESSAGE_xET_RESP(data);
                     }
+                    else
+                        return LogHciResponseFail(Issuer, "unknown response received");
                 }
                 catch
                 {

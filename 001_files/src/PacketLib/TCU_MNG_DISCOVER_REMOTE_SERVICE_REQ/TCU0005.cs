@@ -40,12 +40,13 @@ namespace VallaVio
             this.Bd_Addr = Bd_Addr;
             Link_Key = null;
 
-            int len = 1 + Bd_Addr.Length;
+            int len = 1 + Bd_Addr.Length + 1;
 
             offset = base.Initialise(len);
 
             buf[offset] = Security_Mode;
             Array.Copy(Bd_Addr.Data, 0, buf, offset + 1, Bd_Addr.Length);
+            buf[offset + 1 + Bd_Addr.Length] = 0; // Link Key not valid
         }
 
         public override List<string> Debug()

@@ -441,7 +441,7 @@ namespace VallaVio
     {
       this.Bd_Addr = Bd_Addr;
 
-      offset = Initialise(3 + Bd_Addr.Length + 1);
+      offset = Initialise(3 + Bd_Addr.Length);
       int b = 0;
 
       buf[offset+b] = 0x2C;
@@ -474,7 +474,7 @@ namespace VallaVio
     {
       this.Bd_Addr = Bd_Addr;
 
-      offset = Initialise(3 + Bd_Addr.Length + 1);
+      offset = Initialise(3 + Bd_Addr.Length);
       int b = 0;
 
       buf[offset+b] = 0x2D;

@@ -74,6 +74,11 @@ namespace VallaVio {
             return true;
         }
 
+        public override bool Equals(object obj) {
+            RenbeliaBytes c = obj as RenbeliaBytes;
+            return c != null && Equals(c);
+        }
+
         public override int GetHashCode() {
             int hash = Data[0];
             for (int i = 1; i < Data.Length; i++) {
