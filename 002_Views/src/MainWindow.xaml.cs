@@ -112,7 +112,7 @@ namespace EasySPP
             {
                 command = HexEncoding.GetBytes(Command.Text);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 Status.Text = "Command: hex bytes separated by ':'";
                 return;

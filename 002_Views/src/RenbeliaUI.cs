@@ -569,7 +569,12 @@ namespace EasySPP
     public void Init(Boolean Update)
     {
       var Name = DeviceName;
-      var c = HexEncoding.GetBytes(ClassOfDevice);
+      byte[] c;
+      try { c = HexEncoding.GetBytes(ClassOfDevice); }
+      catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+      { updateStatusBar("Class of device: hex bytes separated by ':'");
+        return;
+      }
       var xClassOfDevice = (c[0] << 16) | (c[1] << 8) | c[2];
       UpdateState(RenbeliaEvent.InitHci, "Renbelia initialisation started");
       var bw = new BackgroundWorker();
@@ -806,7 +811,7 @@ namespace EasySPP
     {
       if (IsSending)
         return false;
-      xfer_buf = File.ReadAllBytes(Filename);
+      try { xfer_buf = File.ReadAllBytes(Filename); } catch { xfer_buf = null; }
       if (xfer_buf==null)
       { updateStatusBar("Cannot open file '"+Filename+"' for sending");
       }

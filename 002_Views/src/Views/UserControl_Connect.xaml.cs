@@ -31,7 +31,8 @@ namespace EasySPP
 		void ClickConnect(object sender, RoutedEventArgs e)
 		{
 			Entry device = DevicesGrid.SelectedItem as Entry;
-			RenbeliaUI.Connect(device);
+			if (device != null)
+				RenbeliaUI.Connect(device);
 		}
 		void ClickScan(object sender, RoutedEventArgs e)
 		{
