@@ -275,11 +275,9 @@ namespace EasySPP
     }
     public static void Gpio0StateChangedCallback(DependencyObject doj, DependencyPropertyChangedEventArgs dp)
     {
-      var cui = (RenbeliaUI)doj;
     }
     public static void Gpio1StateChangedCallback(DependencyObject doj, DependencyPropertyChangedEventArgs dp)
     {
-      var cui = (RenbeliaUI)doj;
     }
 
     private void HandleStateChange()

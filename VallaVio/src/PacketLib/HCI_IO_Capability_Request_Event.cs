@@ -11,7 +11,7 @@ namespace VallaVio
         public BdAddress Bd_addr { get; private set; }
 
         public HCI_IO_Capability_Request_Event(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT) {
 
             if (data.Length - 7 < 3)
                 return;
@@ -22,7 +22,7 @@ namespace VallaVio
             int i = 0;
             Op_Code = buf[offset + i];
             i++;
-            Parameter_Length = (int)buf[offset + i];
+            Parameter_Length = buf[offset + i];
             i++;
             if (buf.Length - (offset + i) < 6)
                 return;

@@ -6,7 +6,7 @@ namespace VallaVio
 {
     public class TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_REQ : BmiPacket {
         public TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_REQ()
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_REQ)
+            : base(Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_REQ)
         {
             offset = base.Initialise(0);
         }

@@ -6,7 +6,7 @@ namespace VallaVio
 {
     public class TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT : BmiAnswerPacket {
         public TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
 
             if (data.Length - 7 != 0)
                 return;

@@ -139,7 +139,7 @@ namespace VallaVio
         public int Link_Key_Type;  // Only valid if Connection_Status = 3
         
         public TCU_MNG_CONNECTION_STATUS_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_CONNECTION_STATUS_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_STATUS_EVENT) {
 
             if (data.Length - 7 != 8 && data.Length - 7 != 25)
                 return;

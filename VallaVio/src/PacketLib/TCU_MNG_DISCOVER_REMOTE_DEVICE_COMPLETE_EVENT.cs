@@ -6,7 +6,7 @@ namespace VallaVio
 {
     public class TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT : BmiAnswerPacket {
         public TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT) {
 
             offset = base.Initialise(data);
             if (offset < 0) return;

@@ -8,7 +8,7 @@ namespace VallaVio
         private byte Max_Number_of_Reports;
 
         public TCU_MNG_DISCOVER_REMOTE_DEVICE_REQ(byte Max_Number_of_Reports)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_REQ)
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_REQ)
         {
             this.Max_Number_of_Reports = Max_Number_of_Reports;
 

@@ -13,7 +13,7 @@ namespace VallaVio
         public string Device_Name { get; private set; }
 
         public TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
 
             if (data.Length - 7 < 10 || data.Length - 7 > 34)
                 return;
@@ -24,9 +24,9 @@ namespace VallaVio
             int i = 0;
             Bd_addr = new BdAddress(buf, offset + i);
             i += Bd_addr.Length;
-            Class_of_Device = ((int)(buf[offset + i])) << 16 | ((int)(buf[offset + i + 1])) << 8 | ((int)(buf[offset + i + 2]));
+            Class_of_Device = buf[offset + i] << 16 | buf[offset + i + 1] << 8 | buf[offset + i + 2];
             i += 3;
-            Length_of_Device_Name = (int)(buf[offset + i]);
+            Length_of_Device_Name = buf[offset + i];
             i++;
             if (buf.Length - (offset + i) < Length_of_Device_Name)
                 return;

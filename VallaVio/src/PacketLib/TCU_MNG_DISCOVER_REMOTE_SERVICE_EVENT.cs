@@ -18,7 +18,7 @@ namespace VallaVio
         public List<byte> Spp_Server_Channel { get; private set; }
 
         public TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT) {
             
             offset = base.Initialise(data);
             if (offset < 0) return;
@@ -30,7 +30,7 @@ namespace VallaVio
             i++;
             Bd_addr = new BdAddress(buf, offset + i);
             i += Bd_addr.Length;
-            Service_Count = (int)buf[offset + i];
+            Service_Count = buf[offset + i];
             if (Service_Count == 0) {
                 // no service
             } else {
@@ -39,14 +39,14 @@ namespace VallaVio
                     return;
                 Service_Type = new List<int>();
                 for (int j = 0; j < Service_Count; j++) {
-                    Service_Type.Add((int)buf[offset + i]);
+                    Service_Type.Add(buf[offset + i]);
                     i++;
                 }
-                SPP_Ext_Info_Profile = (int)buf[offset + i];
+                SPP_Ext_Info_Profile = buf[offset + i];
                 i++;
-                SPP_Ext_Info_Length = (int)buf[offset + i];
+                SPP_Ext_Info_Length = buf[offset + i];
                 i++;
-                Number_of_ServerChannel = (int)buf[offset + i];
+                Number_of_ServerChannel = buf[offset + i];
                 i++;
                 if (buf.Length - (offset + i) < Number_of_ServerChannel)
                     return;

@@ -11,7 +11,7 @@ namespace VallaVio
         private LinkKey Link_Key;
 
         public TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(byte Security_Mode, BdAddress Bd_Addr, LinkKey Link_Key)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ)
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ)
         {
             this.Security_Mode = Security_Mode;
             this.Bd_Addr = Bd_Addr;
@@ -34,7 +34,7 @@ namespace VallaVio
         }
 
         public TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(byte Security_Mode, BdAddress Bd_Addr)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ)
+            : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ)
         {
             this.Security_Mode = Security_Mode;
             this.Bd_Addr = Bd_Addr;

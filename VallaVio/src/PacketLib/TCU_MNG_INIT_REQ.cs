@@ -12,7 +12,7 @@ namespace VallaVio
         private string Device_Name;
 
         public TCU_MNG_INIT_REQ(string name)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_INIT_REQ) {
+            : base(Constant_BmiOpCodes.TCU_MNG_INIT_REQ) {
 
             Supported_Profiles = 0x04; // SPP Only supported
             Length_of_Device_Name = Encoding.UTF8.GetByteCount(name);
@@ -32,7 +32,7 @@ namespace VallaVio
             List<string> l = new List<string>();
 
             string s = "Supported profiles: ";
-            if ((int)buf[offset] != 4) {
+            if (buf[offset] != 4) {
                 s += "invalid";
             } else {
                 s += "SPP";
@@ -49,7 +49,7 @@ namespace VallaVio
             s += String.Format(" (0x{0:x2})", buf[offset + 1]);
             l.Add(s);
 
-            int _Length_of_Device_Name = (int)buf[offset + 2];
+            int _Length_of_Device_Name = buf[offset + 2];
             l.Add("Length of device name: " + Length_of_Device_Name + String.Format(" (0x{0:x2})", Length_of_Device_Name));
             s = "Device Name: ";
             if (_Length_of_Device_Name == 0)

@@ -9,11 +9,11 @@ namespace VallaVio
         public RenbeliaStatus Status { get; private set; }
 
         public TCU_MNG_INIT_RESP()
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_INIT_RESP) {
+            : base(Constant_BmiOpCodes.TCU_MNG_INIT_RESP) {
         }
 
         public TCU_MNG_INIT_RESP(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_INIT_RESP)
+            : base(Constant_BmiOpCodes.TCU_MNG_INIT_RESP)
         {
             offset = base.Initialise(data);
             if (offset < 0) return;

@@ -14,8 +14,8 @@ namespace VallaVio
 			int offset = Initialise(5 + len);
 			buf[offset] = (byte)Information_IdEnum.TCU_Configure_Single_Instance;
 			buf[offset + 1] = Information_Id;
-			buf[offset + 2] = (byte)0xFF;
-			buf[offset + 3] = (byte)0x10;
+			buf[offset + 2] = 0xFF;
+			buf[offset + 3] = 0x10;
 			buf[offset + 4] = (byte)len;
 			return offset + 5;
 		}

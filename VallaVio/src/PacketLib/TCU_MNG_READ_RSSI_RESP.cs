@@ -14,13 +14,13 @@ namespace VallaVio
 		public int Rssi { get { return _rssi; } private set { _rssi = value; } }
 
 		public TCU_MNG_READ_RSSI_RESP()
-			: base((int)Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
 		{
 
 		}
 
 		public TCU_MNG_READ_RSSI_RESP(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
 		{
 			var dataLength = data.Length - 7;
 			if (dataLength != 9)
@@ -36,7 +36,7 @@ namespace VallaVio
 			Bd_addr = new BdAddress(buf, i);
 			i += Bd_addr.Length;
 			short rssi = (short)(buf[i] + (buf[i + 1] << 8));
-			Rssi = (int)rssi / 100;
+			Rssi = rssi / 100;
 			i += 2;
 			isValid = true;
 		}

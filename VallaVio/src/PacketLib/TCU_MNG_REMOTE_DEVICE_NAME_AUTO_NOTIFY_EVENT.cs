@@ -11,7 +11,7 @@ namespace VallaVio
         public string Device_Name { get; private set; }
 
         public TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT(byte[] data)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT) {
+            : base(Constant_BmiOpCodes.TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT) {
 
             if (data.Length - 7 < 7 || data.Length - 7 > 255)
                 return;
@@ -22,7 +22,7 @@ namespace VallaVio
             int i = 0;
             Bd_addr = new BdAddress(buf, offset + i);
             i += Bd_addr.Length;
-            Length_of_Device_Name = (int)(buf[offset + i]);
+            Length_of_Device_Name = buf[offset + i];
             i++;
             if (buf.Length - (offset + i) < Length_of_Device_Name)
                 return;

@@ -9,7 +9,7 @@ namespace VallaVio
         private byte Scan_Mode;
 
         public TCU_MNG_SET_SCAN_REQ(bool inquiry_scan, bool page_scan)
-            : base((byte)Constant_BmiOpCodes.TCU_MNG_SET_SCAN_REQ)
+            : base(Constant_BmiOpCodes.TCU_MNG_SET_SCAN_REQ)
         {
             offset = base.Initialise(1);
 

@@ -22,7 +22,7 @@ namespace VallaVio
     public byte Authentication_Requirement { get; private set; }
 
     public HCI_IO_Capability_Response_Event(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
       if ( ( data.Length - 7 ) < 3 ) return;
@@ -72,7 +72,7 @@ namespace VallaVio
     public uint Numeric_Value { get; private set; }
 
     public HCI_IO_User_Confirmation_Request_Event(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
       if ( ( data.Length - 7 ) < 3 ) return;
@@ -115,7 +115,7 @@ namespace VallaVio
     public BdAddress Bd_addr { get; private set; }
 
     public HCI_IO_User_Passkey_Request_Event(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
       if ( ( data.Length - 7 ) < 3 ) return;
@@ -156,7 +156,7 @@ namespace VallaVio
     public BdAddress Bd_addr { get; private set; }
 
     public HCI_Simple_Pairing_Complete_Event(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
       if ( ( data.Length - 7 ) < 3 ) return;
@@ -201,14 +201,14 @@ namespace VallaVio
 
 
     public TCU_MNG_SSP_SET_RESP(byte OpCode_Low, byte OpCode_High)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
 		{
 			this.OpCode_Low = OpCode_Low;
 			this.OpCode_High = OpCode_High;
 		}
 
     public TCU_MNG_SSP_SET_RESP(byte OpCode_Low, byte OpCode_High, byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
 		{
 			this.OpCode_Low = OpCode_Low;
 			this.OpCode_High = OpCode_High;
@@ -274,7 +274,7 @@ namespace VallaVio
     private byte Authentication_Requirement;
 
     public TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Reply(BdAddress Bd_Addr, byte IO_Capability, byte Authentication_Requirement)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
       this.IO_Capability = IO_Capability;
@@ -321,7 +321,7 @@ namespace VallaVio
     private byte Error_Case;
 
     public TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Negative_Reply(BdAddress Bd_Addr)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
 			this.Error_Case = 0x38;
@@ -360,7 +360,7 @@ namespace VallaVio
     private uint PassKey;
 
     public TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply(BdAddress Bd_Addr, uint PassKey)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
       this.PassKey = PassKey;
@@ -404,7 +404,7 @@ namespace VallaVio
     private BdAddress Bd_Addr;
 
     public TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Negative_Reply(BdAddress Bd_Addr)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
 
@@ -437,7 +437,7 @@ namespace VallaVio
     private BdAddress Bd_Addr;
 
     public TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Request_Reply(BdAddress Bd_Addr)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
 
@@ -470,7 +470,7 @@ namespace VallaVio
     private BdAddress Bd_Addr;
 
     public TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Negative_Reply(BdAddress Bd_Addr)
-    : base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+    : base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
     {
       this.Bd_Addr = Bd_Addr;
 
@@ -504,12 +504,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply ()
-			: base((byte)0x2B, (byte)0x04)
+			: base(0x2B, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply (byte[] data)
-			: base((byte)0x2B, (byte)0x04, data)
+			: base(0x2B, 0x04, data)
 		{
     }
   }
@@ -519,12 +519,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply ()
-			: base((byte)0x34, (byte)0x04)
+			: base(0x34, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply (byte[] data)
-			: base((byte)0x34, (byte)0x04, data)
+			: base(0x34, 0x04, data)
 		{
     }
   }
@@ -534,12 +534,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply ()
-			: base((byte)0x2C, (byte)0x04)
+			: base(0x2C, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply (byte[] data)
-			: base((byte)0x2C, (byte)0x04, data)
+			: base(0x2C, 0x04, data)
 		{
     }
   }
@@ -549,12 +549,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply ()
-			: base((byte)0x2D, (byte)0x04)
+			: base(0x2D, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply (byte[] data)
-			: base((byte)0x2D, (byte)0x04, data)
+			: base(0x2D, 0x04, data)
 		{
     }
   }
@@ -564,12 +564,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply ()
-			: base((byte)0x2E, (byte)0x04)
+			: base(0x2E, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply (byte[] data)
-			: base((byte)0x2E, (byte)0x04, data)
+			: base(0x2E, 0x04, data)
 		{
     }
   }
@@ -579,12 +579,12 @@ namespace VallaVio
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply ()
-			: base((byte)0x2F, (byte)0x04)
+			: base(0x2F, 0x04)
 		{
     }
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply (byte[] data)
-			: base((byte)0x2F, (byte)0x04, data)
+			: base(0x2F, 0x04, data)
 		{
     }
   }

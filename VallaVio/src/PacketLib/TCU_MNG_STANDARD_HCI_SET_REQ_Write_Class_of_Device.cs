@@ -9,7 +9,7 @@ namespace VallaVio
 		int Class_of_Device;
 		
 		public TCU_MNG_STANDARD_HCI_SET_REQ_Write_Class_of_Device(int Class_of_Device)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_REQ)
 		{
 			this.Class_of_Device = Class_of_Device;
 			offset = Initialise(6);

@@ -15,13 +15,13 @@ namespace VallaVio
 		public byte Hci_Status { get { return _hci_Status; } private set { _hci_Status = value; } }
 
 		public TCU_MNG_STANDARD_HCI_SET_RESP_Write_Class_of_Device()
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
 		{
 
 		}
 
 		public TCU_MNG_STANDARD_HCI_SET_RESP_Write_Class_of_Device(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP)
 		{
 
 			offset = Initialise(data);

@@ -13,7 +13,7 @@ namespace VallaVio
     public string Device_Name { get; private set; }
 
     public TCU_MNG_PIN_REQUEST_EVENT(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_PIN_REQUEST_EVENT)
+			: base(Constant_BmiOpCodes.TCU_MNG_PIN_REQUEST_EVENT)
 		{
 			// lower/upper bounds checking
 			if (data.Length - 7 < 7 || data.Length - 7 > 67) return;
@@ -55,7 +55,7 @@ namespace VallaVio
 		private string PIN_Code;
 
     public TCU_MNG_PIN_WRITE_REQ(BdAddress Bd_Addr, string PIN_Code)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_REQ)
+			: base(Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_REQ)
 		{
 			this.Bd_Addr = Bd_Addr;
 			this.PIN_Code = PIN_Code;
@@ -104,12 +104,12 @@ namespace VallaVio
 		public BdAddress Bd_addr { get; private set; }
 
 		public TCU_MNG_PIN_WRITE_RESP()
-			: base((int)Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_RESP)
 		{
 		}
 
 		public TCU_MNG_PIN_WRITE_RESP(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_RESP)
 		{
 			offset = Initialise (data);
 			if (offset < 0) return;
@@ -141,7 +141,7 @@ namespace VallaVio
     public int Class_of_Device { get; private set; }
 
     public TCU_MNG_CONNECTION_REQUEST_EVENT(byte[] data)
-		: base((int)Constant_BmiOpCodes.TCU_MNG_CONNECTION_REQUEST_EVENT)
+		: base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_REQUEST_EVENT)
 		{
 			if (data.Length - 7 != 9) return;
 			offset = Initialise(data);
@@ -173,7 +173,7 @@ namespace VallaVio
 		private LinkKey Link_Key;
 
     public TCU_MNG_CONNECTION_ACCEPT_REQ(byte Response_Type, BdAddress Bd_Addr, LinkKey Link_Key)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_REQ)
+			: base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_REQ)
     {
 	    this.Response_Type = Response_Type;
 			this.Bd_Addr = Bd_Addr;
@@ -222,12 +222,12 @@ namespace VallaVio
 		public RenbeliaStatus Status { get; private set; }
 
 		public TCU_MNG_CONNECTION_ACCEPT_RESP()
-			: base((int)Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_RESP)
 		{
 		}
 
 		public TCU_MNG_CONNECTION_ACCEPT_RESP(byte[] data)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_RESP)
+			: base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_RESP)
 		{
 			offset = Initialise (data);
 			if (offset < 0) return;
@@ -252,7 +252,7 @@ namespace VallaVio
 	public class TCU_MNG_REMOTE_CONNECT_CANCEL_REQ : BmiPacket {
 	
 		public TCU_MNG_REMOTE_CONNECT_CANCEL_REQ()
-			: base((int)Constant_BmiOpCodes.TCU_MNG_REMOTE_CONNECT_CANCEL_REQ)
+			: base(Constant_BmiOpCodes.TCU_MNG_REMOTE_CONNECT_CANCEL_REQ)
 		{
 			offset = Initialise(0);
 		}
@@ -271,7 +271,7 @@ namespace VallaVio
 		private BdAddress Bd_Addr;
 
 		public TCU_MNG_READ_RSSI_REQ(BdAddress Bd_Addr)
-			: base((int)Constant_BmiOpCodes.TCU_MNG_READ_RSSI_REQ)
+			: base(Constant_BmiOpCodes.TCU_MNG_READ_RSSI_REQ)
 		{
 			this.Bd_Addr = Bd_Addr;
 			int len = Bd_Addr.Length;

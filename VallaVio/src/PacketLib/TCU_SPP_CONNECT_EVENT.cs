@@ -71,7 +71,7 @@ namespace VallaVio
 		}
 
 		public TCU_SPP_CONNECT_EVENT(byte[] data)
-			: base((int)Constant_SppOpCodes.TCU_SPP_CONNECT_EVENT)
+			: base(Constant_SppOpCodes.TCU_SPP_CONNECT_EVENT)
 		{
 			int dataLength = data.Length - 7;
 			if (dataLength < 10 || dataLength > 34)

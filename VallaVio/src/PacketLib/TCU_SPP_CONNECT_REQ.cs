@@ -10,7 +10,7 @@ namespace VallaVio
 		byte Server_Channel;
 
 		public TCU_SPP_CONNECT_REQ(BdAddress Bd_Addr, byte Server_Channel, LinkKey Link_Key, int Baudrate)
-			: base((int)Constant_SppOpCodes.TCU_SPP_CONNECT_REQ)
+			: base(Constant_SppOpCodes.TCU_SPP_CONNECT_REQ)
 		{
 			this.Bd_Addr = Bd_Addr;
 			this.Link_Key = Link_Key;
@@ -46,7 +46,7 @@ namespace VallaVio
 			}
 			else
 			{
-				buf[offset + i] = (int)BondingEnum.BONDED; ;
+				buf[offset + i] = (int)BondingEnum.BONDED;
 				i++;
 				Array.Copy(Link_Key.Data, 0, buf, offset + i, Link_Key.Length);
 			}
@@ -56,7 +56,7 @@ namespace VallaVio
 		/// The length is set to 9 + the Bd_Addr-length
 		/// </summary>
 		public TCU_SPP_CONNECT_REQ(BdAddress Bd_Addr, byte Server_Channel)
-			: base((int)Constant_SppOpCodes.TCU_SPP_CONNECT_REQ)
+			: base(Constant_SppOpCodes.TCU_SPP_CONNECT_REQ)
 		{
 			this.Bd_Addr = Bd_Addr;
 			Link_Key = null;

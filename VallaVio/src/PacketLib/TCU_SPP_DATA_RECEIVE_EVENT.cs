@@ -12,7 +12,7 @@ namespace VallaVio
 		public int Length_of_Data { get { return _length_of_Data; } private set { _length_of_Data = value; } }
 		
 		public TCU_SPP_DATA_RECEIVE_EVENT(byte[] data)
-			: base((int)Constant_SppOpCodes.TCU_SPP_DATA_RECEIVE_EVENT)
+			: base(Constant_SppOpCodes.TCU_SPP_DATA_RECEIVE_EVENT)
 		{
 			int dataLength = data.Length - 7;
 			if (dataLength < 3)

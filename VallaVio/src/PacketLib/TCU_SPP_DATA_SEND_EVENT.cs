@@ -3,7 +3,7 @@ namespace VallaVio
 	public class TCU_SPP_DATA_SEND_EVENT : SppAnswerPacket
 	{
 		public TCU_SPP_DATA_SEND_EVENT(byte[] data)
-			: base((int)Constant_SppOpCodes.TCU_SPP_DATA_SEND_EVENT)
+			: base(Constant_SppOpCodes.TCU_SPP_DATA_SEND_EVENT)
 		{
 			if (data.Length - 7 != 0)
 				return;

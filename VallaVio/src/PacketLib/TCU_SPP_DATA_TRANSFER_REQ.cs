@@ -8,7 +8,7 @@ namespace VallaVio
 	    int _length_of_Data;
 		public int Length_of_Data { get { return _length_of_Data; } private set { _length_of_Data = value; } }
 		public TCU_SPP_DATA_TRANSFER_REQ(byte[] b, int b_offset, int len)
-			: base((int)Constant_SppOpCodes.TCU_SPP_DATA_TRANSFER_REQ)
+			: base(Constant_SppOpCodes.TCU_SPP_DATA_TRANSFER_REQ)
 		{
 			Length_of_Data = len;
 

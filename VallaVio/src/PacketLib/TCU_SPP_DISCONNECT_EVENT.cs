@@ -46,7 +46,7 @@ namespace VallaVio
 
 
 		public TCU_SPP_DISCONNECT_EVENT(byte[] data)
-			: base((int)Constant_SppOpCodes.TCU_SPP_DISCONNECT_EVENT)
+			: base(Constant_SppOpCodes.TCU_SPP_DISCONNECT_EVENT)
 		{
 			if (data.Length - 7 != 8)
 				return;

@@ -5,12 +5,12 @@ namespace VallaVio
 		private RenbeliaStatus _status;
 		public RenbeliaStatus Status { get { return _status; } private set { _status = value; } }
 		
-		public TCU_SPP_SETUP_RESP() : base((int)Constant_SppOpCodes.TCU_SPP_SETUP_RESP)
+		public TCU_SPP_SETUP_RESP() : base(Constant_SppOpCodes.TCU_SPP_SETUP_RESP)
 		{
 		}
 
 		public TCU_SPP_SETUP_RESP(byte[] data) :
-		base((int)Constant_SppOpCodes.TCU_SPP_SETUP_RESP)
+		base(Constant_SppOpCodes.TCU_SPP_SETUP_RESP)
 		{
 			int dataLength = data.Length - 7;
 

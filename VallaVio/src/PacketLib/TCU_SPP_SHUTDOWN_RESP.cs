@@ -7,12 +7,12 @@ namespace VallaVio
 		private RenbeliaStatus _status;
 		public RenbeliaStatus Status { get { return _status; } private set { _status = value; } }
 
-		public TCU_SPP_SHUTDOWN_RESP() : base((int)Constant_SppOpCodes.TCU_SPP_SHUTDOWN_RESP)
+		public TCU_SPP_SHUTDOWN_RESP() : base(Constant_SppOpCodes.TCU_SPP_SHUTDOWN_RESP)
 		{
 		}
 
 		public TCU_SPP_SHUTDOWN_RESP(byte[] data) :
-		base((int)Constant_SppOpCodes.TCU_SPP_SHUTDOWN_RESP)
+		base(Constant_SppOpCodes.TCU_SPP_SHUTDOWN_RESP)
 		{
 			int dataLength = data.Length - 7;
 

@@ -119,7 +119,7 @@ namespace VallaVio
                 }
                 catch
                 {
-                    return LogHciResponseFail(Issuer, "unexpected response received"); ;
+                    return LogHciResponseFail(Issuer, "unexpected response received");
                 }
                 #endregion
             }
@@ -151,7 +151,7 @@ namespace VallaVio
                 }
                 catch
                 {
-                    return LogHciResponseFail(Issuer, "unexpected response received"); ;
+                    return LogHciResponseFail(Issuer, "unexpected response received");
                 }
                 #endregion
 
@@ -197,8 +197,7 @@ namespace VallaVio
             if (!retcode)
                 return new RenbeliaError(false, "Sending data via UART failed");
 
-            RenbeliaError e = ReceiveHciResponse(request.ToString().Split('.')[1], ref response);
-            return e;
+            return ReceiveHciResponse(request.ToString().Split('.')[1], ref response);
         }
 
 
@@ -463,10 +462,10 @@ namespace VallaVio
 
         public RenbeliaError TCU_HCI_M2_BTL_SET_I2C_ENABLE()
         {
-            byte StatusI2C = 0x03;
-            byte I2CSpeed = 0x01;
+            byte SclFrequencySetting = 0x03;
+            byte SetSpikeRemovalFilterNumber = 0x01;
 
-            TCU_HCI_M2_BTL_SET_I2C_ENABLE_REQ request = new TCU_HCI_M2_BTL_SET_I2C_ENABLE_REQ(StatusI2C, I2CSpeed);
+            TCU_HCI_M2_BTL_SET_I2C_ENABLE_REQ request = new TCU_HCI_M2_BTL_SET_I2C_ENABLE_REQ(SclFrequencySetting, SetSpikeRemovalFilterNumber);
             TCU_HCI_M2_BTL_SET_I2C_ENABLE_RESP response = new TCU_HCI_M2_BTL_SET_I2C_ENABLE_RESP();
             GenericHciPacket packet = response;
 
@@ -477,12 +476,12 @@ namespace VallaVio
         {
             byte DeviceAddress = Device.DeviceAddress;
             byte EepromSize = Device.EepromSize;
-            byte Intermission = 0;
+            byte ReadStartAddress = 0;
 
             TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_REQ request = new TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_REQ(
                 DeviceAddress,
                 EepromSize,
-                Intermission);
+                ReadStartAddress);
 
             TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_RESP response = new TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_RESP();
             GenericHciPacket packet = response;
@@ -502,15 +501,13 @@ namespace VallaVio
         public RenbeliaError TCU_HCI_M2_BTL_SET_WRITE_EEPROM(byte offset, byte len)
         {
             byte EepromDeviceAddress = Device.DeviceAddress;
-            byte MaximumBytesPerWriteCycle = Device.NumberOfWritableInWriteCycle;
-            byte e2po = offset;
-            byte buf1 = len;
+            byte NumberOfWritableInWriteCycle = Device.NumberOfWritableInWriteCycle;
 
             TCU_HCI_M2_BTL_SET_WRITE_EEPROM_REQ request = new TCU_HCI_M2_BTL_SET_WRITE_EEPROM_REQ(
                     EepromDeviceAddress,
-                    MaximumBytesPerWriteCycle,
-                    e2po,
-                    buf1);
+                    NumberOfWritableInWriteCycle,
+                    offset,
+                    len);
             TCU_HCI_M2_BTL_SET_WRITE_EEPROM_RESP response = new TCU_HCI_M2_BTL_SET_WRITE_EEPROM_RESP();
             GenericHciPacket packet = response;
 
@@ -589,8 +586,6 @@ namespace VallaVio
             TCU_HCI_LOC_DBUS_WRITE_RESP event2 = new TCU_HCI_LOC_DBUS_WRITE_RESP();
             response = event2;
             e = ReceiveHciResponse(request.ToString().Split('.')[1], ref response);
-            if (!e.Code)
-                return e;
             return e;
         }
 

@@ -291,7 +291,7 @@ namespace VallaVio
 		public TCU_HCI_M2_BTL_SET_WRITE_RAM_REQ(byte offset, byte[] buf) : base()
 		{
 			byte[] data = new byte[buf.Length + 1];
-			data[0] = (byte)offset;
+			data[0] = offset;
 			Array.Copy(buf, 0, data, 1, buf.Length);
 			base.Init(0x5E, data);
 		}
@@ -306,10 +306,10 @@ namespace VallaVio
 		public TCU_HCI_M2_BTL_SET_WRITE_EEPROM_REQ(byte DeviceAddress, byte NumberOfWritableInWriteCycle, byte RamStartAddress, byte SizeOfWrite) : base()
 		{
 			byte[] data = new byte[4];
-			data[0] = (byte)DeviceAddress;
-			data[1] = (byte)NumberOfWritableInWriteCycle;
-			data[2] = (byte)RamStartAddress;
-			data[3] = (byte)SizeOfWrite;
+			data[0] = DeviceAddress;
+			data[1] = NumberOfWritableInWriteCycle;
+			data[2] = RamStartAddress;
+			data[3] = SizeOfWrite;
 			base.Init(0x5C, data);
 		}
 	}

@@ -7,7 +7,7 @@ namespace VallaVio
 
         
 
-        protected SppPacket(byte OpCode) : base((byte)Constants_ServiceID.SPP, OpCode) {
+        protected SppPacket(byte OpCode) : base(Constants_ServiceID.SPP, OpCode) {
             
         }
 

@@ -5,7 +5,7 @@ namespace VallaVio
     {
         protected int offset;
 
-        protected VendorPacket(byte OpCode) : base((byte)Constants_ServiceID.Vendor, OpCode) {
+        protected VendorPacket(byte OpCode) : base(Constants_ServiceID.Vendor, OpCode) {
             
         }
 
