@@ -334,7 +334,7 @@ namespace EasySPP
       { UpdateState (RenbeliaEvent.MngDisconnect, "Disconnect on management layer");
       }
       else if (ev.Connection_Status.Status==RenbeliaConnectionStatus.Code.ConnectionFailure)
-      { if (ev.Status.IsEqual ((RenbeliaStatus.ErrorCode)132))
+      { if (ev.Status.IsEqual (RenbeliaStatus.ErrorCode.PinCodeFailure))
         {
           UpdateState (RenbeliaEvent.PinRequestFail, "PIN code failure");
           return;

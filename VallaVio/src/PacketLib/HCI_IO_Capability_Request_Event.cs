@@ -13,7 +13,7 @@ namespace VallaVio
         public HCI_IO_Capability_Request_Event(byte[] data)
             : base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT) {
 
-            if (data.Length - 7 < 3)
+            if (data.Length - Constants.HEADER_LEN < 3)
                 return;
 
             offset = base.Initialise(data);

@@ -19,7 +19,7 @@ namespace VallaVio
 
         public TCU_ACCEPT(byte[] data)
             : base(Constant_BmiOpCodes.TCU_ACCEPT) {
-            if (data.Length - 7 != 3)
+            if (data.Length - Constants.HEADER_LEN != 3)
                 return;
 
             offset = Initialise(data);

@@ -8,7 +8,7 @@ namespace VallaVio
         public TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
             : base(Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
 
-            if (data.Length - 7 != 0)
+            if (data.Length - Constants.HEADER_LEN != 0)
                 return;
 
             offset = base.Initialise(data);

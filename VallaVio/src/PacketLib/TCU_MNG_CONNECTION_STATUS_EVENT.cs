@@ -141,7 +141,7 @@ namespace VallaVio
         public TCU_MNG_CONNECTION_STATUS_EVENT(byte[] data)
             : base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_STATUS_EVENT) {
 
-            if (data.Length - 7 != 8 && data.Length - 7 != 25)
+            if (data.Length - Constants.HEADER_LEN != 8 && data.Length - Constants.HEADER_LEN != 25)
                 return;
             
             offset = base.Initialise(data);

@@ -15,7 +15,7 @@ namespace VallaVio
         public TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(byte[] data)
             : base(Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) {
 
-            if (data.Length - 7 < 10 || data.Length - 7 > 34)
+            if (data.Length - Constants.HEADER_LEN < 10 || data.Length - Constants.HEADER_LEN > 34)
                 return;
 
             offset = base.Initialise(data);

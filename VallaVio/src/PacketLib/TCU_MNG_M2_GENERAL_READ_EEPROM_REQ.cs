@@ -18,7 +18,7 @@ namespace VallaVio
 	
 		public TCU_MNG_M2_GENERAL_READ_EEPROM_REQ(byte EepromDeviceAddress, byte AddressBitLength, ushort Address, byte[] Data)
 		{
-			var offset = Init(Information_Id: 0x88, len : 6);
+			var offset = Init(Information_Id: Hci_Information_Id.BtlGeneralReadEeprom, len : 6);
 			//Parameter
 			buf[offset] = EepromDeviceAddress;
 			buf[offset + 1] = AddressBitLength;

@@ -11,7 +11,7 @@ namespace VallaVio
 	
 		public TCU_MNG_M2_GENERAL_WRITE_EEPROM_REQ(byte EepromDeviceAddress, byte AddressBitLength, ushort Address, byte[] Data)
 		{
-			var offset = Init(Information_Id: 0x89, len : 6 + Data.Length);
+			var offset = Init(Information_Id: Hci_Information_Id.BtlGeneralWriteEeprom, len : 6 + Data.Length);
 			//Parameter
 			buf[offset] = EepromDeviceAddress;
 			buf[offset + 1] = AddressBitLength;

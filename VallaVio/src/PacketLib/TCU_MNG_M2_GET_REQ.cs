@@ -5,7 +5,7 @@ namespace VallaVio
 	public class TCU_MNG_M2_GET_REQ : GenericPacket
 	{
 		public TCU_MNG_M2_GET_REQ() :
-		base(0xEF, 0x02)
+		base(Constants_ServiceID.Vendor, Constant_VendorOpCodes.TCU_VEN_GET_MODULE_MAINTENANCE_REQ)
 		{
 		}
 

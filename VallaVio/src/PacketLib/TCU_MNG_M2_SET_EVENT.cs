@@ -3,13 +3,13 @@ namespace VallaVio
 	public class TCU_MNG_M2_SET_EVENT : VendorAnswerPacket
 	{
 		public TCU_MNG_M2_SET_EVENT() :
-		base(0x41)
+		base(Constant_VendorOpCodes.TCU_VEN_SET_MODULE_MAINTENANCE_EVENT)
 		{
 			
 		}
 
 		public TCU_MNG_M2_SET_EVENT(byte[] data) :
-		base(0x41)
+		base(Constant_VendorOpCodes.TCU_VEN_SET_MODULE_MAINTENANCE_EVENT)
 		{
 			offset = Initialise(data);
 			if (offset < 0)

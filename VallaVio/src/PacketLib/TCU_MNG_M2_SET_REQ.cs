@@ -5,7 +5,7 @@ namespace VallaVio
 	public class TCU_MNG_M2_SET_REQ : GenericPacket
 	{
 		public TCU_MNG_M2_SET_REQ() :
-		base(0xEF, 0x01)
+		base(Constants_ServiceID.Vendor, Constant_VendorOpCodes.TCU_VEN_SET_MODULE_MAINTENANCE_REQ)
 		{
 		}
 		

@@ -22,7 +22,7 @@ namespace VallaVio
 		public TCU_MNG_READ_RSSI_RESP(byte[] data)
 			: base(Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP)
 		{
-			var dataLength = data.Length - 7;
+			var dataLength = data.Length - Constants.HEADER_LEN;
 			if (dataLength != 9)
 				return;
 

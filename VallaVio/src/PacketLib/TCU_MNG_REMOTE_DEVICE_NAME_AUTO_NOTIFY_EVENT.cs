@@ -13,7 +13,7 @@ namespace VallaVio
         public TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT(byte[] data)
             : base(Constant_BmiOpCodes.TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT) {
 
-            if (data.Length - 7 < 7 || data.Length - 7 > 255)
+            if (data.Length - Constants.HEADER_LEN < 7 || data.Length - Constants.HEADER_LEN > 255)
                 return;
 
             offset = base.Initialise(data);

@@ -8,11 +8,11 @@ namespace VallaVio
         public RenbeliaStatus Status { get; private set; }
 
         public TCU_MNG_SET_SCAN_RESP()
-            : base((byte)(Constant_BmiOpCodes.TCU_MNG_SET_SCAN_REQ | 0x80)) { 
+            : base(Constant_BmiOpCodes.TCU_MNG_SET_SCAN_RESP) { 
         }
 
         public TCU_MNG_SET_SCAN_RESP(byte[] data)
-            : base((byte)(Constant_BmiOpCodes.TCU_MNG_SET_SCAN_REQ | 0x80))
+            : base(Constant_BmiOpCodes.TCU_MNG_SET_SCAN_RESP)
         {
             offset = base.Initialise(data);
             if (offset < 0) return;

@@ -25,7 +25,7 @@ namespace VallaVio
 			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
-      if ( ( data.Length - 7 ) < 3 ) return;
+      if ( ( data.Length - Constants.HEADER_LEN ) < 3 ) return;
 
 			offset = Initialise (data);
 			if (offset < 0) return;
@@ -75,7 +75,7 @@ namespace VallaVio
 			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
-      if ( ( data.Length - 7 ) < 3 ) return;
+      if ( ( data.Length - Constants.HEADER_LEN ) < 3 ) return;
 
 			offset = Initialise (data);
 			if (offset < 0) return;
@@ -118,7 +118,7 @@ namespace VallaVio
 			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
-      if ( ( data.Length - 7 ) < 3 ) return;
+      if ( ( data.Length - Constants.HEADER_LEN ) < 3 ) return;
 
 			offset = Initialise (data);
 			if (offset < 0) return;
@@ -159,7 +159,7 @@ namespace VallaVio
 			: base(Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT)
 		{
 
-      if ( ( data.Length - 7 ) < 3 ) return;
+      if ( ( data.Length - Constants.HEADER_LEN ) < 3 ) return;
 
 			offset = Initialise (data);
 			if (offset < 0) return;

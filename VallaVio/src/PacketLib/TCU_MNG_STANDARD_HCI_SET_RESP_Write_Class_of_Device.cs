@@ -33,7 +33,7 @@ namespace VallaVio
 		    Status = new RenbeliaStatus(buf[offset + i++]);
 			if (buf[offset + i++] != 6)
 				return;
-			if (buf[offset + i++] != 0x0E)
+			if (buf[offset + i++] != (int)GenericHciPacket.Events.Command_Complete)
 				return;
 			if (buf[offset + i++] != 4)
 				return;

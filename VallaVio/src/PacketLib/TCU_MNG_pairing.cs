@@ -16,7 +16,7 @@ namespace VallaVio
 			: base(Constant_BmiOpCodes.TCU_MNG_PIN_REQUEST_EVENT)
 		{
 			// lower/upper bounds checking
-			if (data.Length - 7 < 7 || data.Length - 7 > 67) return;
+			if (data.Length - Constants.HEADER_LEN < 7 || data.Length - Constants.HEADER_LEN > 67) return;
 			offset = Initialise(data);
 			if (offset < 0) return;
       int b = offset; 
@@ -143,7 +143,7 @@ namespace VallaVio
     public TCU_MNG_CONNECTION_REQUEST_EVENT(byte[] data)
 		: base(Constant_BmiOpCodes.TCU_MNG_CONNECTION_REQUEST_EVENT)
 		{
-			if (data.Length - 7 != 9) return;
+			if (data.Length - Constants.HEADER_LEN != 9) return;
 			offset = Initialise(data);
 			if (offset < 0) return;
       int b = offset; 

@@ -73,7 +73,7 @@ namespace VallaVio
 		public TCU_SPP_CONNECT_EVENT(byte[] data)
 			: base(Constant_SppOpCodes.TCU_SPP_CONNECT_EVENT)
 		{
-			int dataLength = data.Length - 7;
+			int dataLength = data.Length - Constants.HEADER_LEN;
 			if (dataLength < 10 || dataLength > 34)
 				return;
 

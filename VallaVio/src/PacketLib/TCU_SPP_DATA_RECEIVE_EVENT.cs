@@ -14,7 +14,7 @@ namespace VallaVio
 		public TCU_SPP_DATA_RECEIVE_EVENT(byte[] data)
 			: base(Constant_SppOpCodes.TCU_SPP_DATA_RECEIVE_EVENT)
 		{
-			int dataLength = data.Length - 7;
+			int dataLength = data.Length - Constants.HEADER_LEN;
 			if (dataLength < 3)
 				return;
 

@@ -5,7 +5,7 @@ namespace VallaVio
 		public TCU_SPP_DATA_SEND_EVENT(byte[] data)
 			: base(Constant_SppOpCodes.TCU_SPP_DATA_SEND_EVENT)
 		{
-			if (data.Length - 7 != 0)
+			if (data.Length - Constants.HEADER_LEN != 0)
 				return;
 
 			offset = Initialise(0);

@@ -48,7 +48,7 @@ namespace VallaVio
 		public TCU_SPP_DISCONNECT_EVENT(byte[] data)
 			: base(Constant_SppOpCodes.TCU_SPP_DISCONNECT_EVENT)
 		{
-			if (data.Length - 7 != 8)
+			if (data.Length - Constants.HEADER_LEN != 8)
 				return;
 
 			offset = Initialise(data);

@@ -12,7 +12,7 @@ namespace VallaVio
 		public TCU_SPP_SETUP_RESP(byte[] data) :
 		base(Constant_SppOpCodes.TCU_SPP_SETUP_RESP)
 		{
-			int dataLength = data.Length - 7;
+			int dataLength = data.Length - Constants.HEADER_LEN;
 
 			if (dataLength != 1)
 				return;

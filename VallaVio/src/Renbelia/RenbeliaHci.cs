@@ -63,7 +63,7 @@ namespace VallaVio
                     {
                         response = new TCU_HCI_SET_MODE_RESP(data);
                     }
-                    else if (ocf == 0xc2)
+                    else if (ocf == Hci_Information_Id.LocDbusWrite)
                     {
                         response = new TCU_HCI_LOC_DBUS_WRITE_RESP(data);
                     }
@@ -72,43 +72,43 @@ namespace VallaVio
                         response = new TCU_HCI_UART_RTSCTS_CONTROL_RESP(data);
                     }
 
-                    else if (ocf == 0xA0)
+                    else if (ocf == Hci_Request_Command_Type.InformationSettingRequestCommand)
                     {
                         byte info_id = data[7];
 
                         if (info_id == 0x83)
                             response = new TCU_HCI_M2_BTL_EEPROM_WRITE_ENABLE_RESP(data);
 
-                        else if (info_id == 0x5B)
+                        else if (info_id == Hci_Information_Id.BtlSetI2cEnable)
                             response = new TCU_HCI_M2_BTL_SET_I2C_ENABLE_RESP(data);
 
-                        else if (info_id == 0x5E)
+                        else if (info_id == Hci_Information_Id.BtlSetWriteRam)
                             response = new TCU_HCI_M2_BTL_SET_WRITE_RAM_RESP(data);
 
-                        else if (info_id == 0x5C)
+                        else if (info_id == Hci_Information_Id.BtlSetWriteEeprom)
                             response = new TCU_HCI_M2_BTL_SET_WRITE_EEPROM_RESP(data);
 
-                        else if (info_id == 0x89)
+                        else if (info_id == Hci_Information_Id.BtlGeneralWriteEeprom)
                             response = new TCU_HCI_M2_GENERAL_WRITE_EEPROM_RESP(data);
 
-                        else if (info_id == 0x42)
+                        else if (info_id == Hci_Information_Id.BtlSetBaudRate)
                             response = new TCU_HCI_M2_BTL_SET_BAUDRATE_RESP(data);
 
                         else
                             response = new TCU_HCI_M2_MESSAGE_xET_RESP(data);
                     }
 
-                    else if (ocf == 0xA1)
+                    else if (ocf == Hci_Request_Command_Type.InformationGettingRequestCommand)
                     {
                         byte info_id = data[7];
 
-                        if (info_id == 13)
+                        if (info_id == Hci_Information_Id.GetFirmwareVersion)
                             response = new TCU_HCI_GET_FIRMWARE_VERSION_RESP(data);
 
-                        else if (info_id == 93)
+                        else if (info_id == Hci_Information_Id.BtlGetAlldataReadEeprom)
                             response = new TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_RESP(data);
 
-                        else if (info_id == 0x88)
+                        else if (info_id == Hci_Information_Id.BtlGeneralReadEeprom)
                             response = new TCU_HCI_M2_GENERAL_READ_EEPROM_RESP(data);
 
                         else

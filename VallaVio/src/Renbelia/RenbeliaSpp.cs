@@ -154,35 +154,35 @@ namespace VallaVio
                                                                     }
 
                                                                     // SPP: events are passed to the upper layer via callbacks
-                                    if (input[3] == 0xE5)
+                                    if (input[3] == Constants_ServiceID.SPP)
                                     {
                                         switch (input[4])
                                                                         {
-                                                                            case 0x43:
+                                                                            case Constant_SppOpCodes.TCU_SPP_CONNECT_EVENT:
                                                     TCU_SPP_CONNECT_EVENT Tsce = new TCU_SPP_CONNECT_EVENT(input);
                                                     LogResponse(Tsce);
                                                     if (null != hTCU_SPP_CONNECT_EVENT) hTCU_SPP_CONNECT_EVENT(Tsce);
                                                     continue;
-                                                                            case 0x44:
+                                                                            case Constant_SppOpCodes.TCU_SPP_DISCONNECT_EVENT:
                                                     TCU_SPP_DISCONNECT_EVENT Tsde = new TCU_SPP_DISCONNECT_EVENT(input);
                                                     LogResponse(Tsde);
                                                     if (null != hTCU_SPP_DISCONNECT_EVENT) hTCU_SPP_DISCONNECT_EVENT(Tsde);
                                                     continue;
-                                                                            case 0x48:
+                                                                            case Constant_SppOpCodes.TCU_SPP_DATA_RECEIVE_EVENT:
                                                     TCU_SPP_DATA_RECEIVE_EVENT Tsde1 = new TCU_SPP_DATA_RECEIVE_EVENT(input);
                                                     LogResponse(Tsde1);
                                                     if (null != hTCU_SPP_DATA_RECEIVE_EVENT) hTCU_SPP_DATA_RECEIVE_EVENT(Tsde1);
                                                     continue;
-                                                                            case 0xF1:
+                                                                            case Constant_SppOpCodes.TCU_SPP_DATA_SEND_EVENT:
                                                     TCU_SPP_DATA_SEND_EVENT Tsde2 = new TCU_SPP_DATA_SEND_EVENT(input);
                                                     LogResponse(Tsde2);
                                                     if (null != hTCU_SPP_DATA_SEND_EVENT) hTCU_SPP_DATA_SEND_EVENT(Tsde2);
                                                     continue;
                                             // response to command above
-                                                                            case 0x81:
+                                                                            case Constant_SppOpCodes.TCU_SPP_SETUP_RESP:
                                                     response = new TCU_SPP_SETUP_RESP(input);
                                                     break;
-                                                                            case 0x82:
+                                                                            case Constant_SppOpCodes.TCU_SPP_SHUTDOWN_RESP:
                                                     response = new TCU_SPP_SHUTDOWN_RESP(input);
                                                     break;
                                                                             default:
@@ -194,16 +194,16 @@ namespace VallaVio
                                                                     }
                                                                     else
                                                                     // VEN
-                                    if (input[3] == 0xEF)
+                                    if (input[3] == Constants_ServiceID.Vendor)
                                     {
                                         switch (input[4])
                                                                         {
-                                                                            case 0x42:
+                                                                            case Constant_VendorOpCodes.TCU_VEN_GET_MODULE_MAINTENANCE_EVENT:
                                                     if (input.Length < 9)
                                                         continue;
                                                     switch (input[8]) 
                                                                                 {
-                                                                                    case 0x88:
+                                                                                    case Hci_Information_Id.BtlGeneralReadEeprom:
                                                     TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT pref00 = new TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT(input);
                                                     LogResponse(pref00);
                                                     TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT_Queue.Add(pref00);
@@ -214,12 +214,12 @@ namespace VallaVio
                                                     LogMessage("Unknown TCU_VEN_GET_MODULE_MAINTENANCE_EVENT event " + string.Format("0x{0:x2} ", input[8]) + " received", utp1);
                                                     continue;
                                                                                 }
-                                                                            case 0x41:
+                                                                            case Constant_VendorOpCodes.TCU_VEN_SET_MODULE_MAINTENANCE_EVENT:
                                                     if (input.Length < 9)
                                                         continue;
                                                     switch (input[8])
                                                                                 {
-                                                                                    case 0x89:
+                                                                                    case Hci_Information_Id.BtlGeneralWriteEeprom:
                                                     TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT pWRef = new TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT(input);
                                                     LogResponse(pWRef);
                                                     TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT_Queue.Add(pWRef);
@@ -239,77 +239,77 @@ namespace VallaVio
                                                                     }
                                                                     else
                                                                     // MNG event
-                                    if (input[3] == 0xE1)
+                                    if (input[3] == Constants_ServiceID.BluetoothManagementInterface)
                                                                     {
                                         // events
                                         switch (input[4])
                                                                         {
                                             // forward event to upper layer
-                                                                            case 0x48:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_PIN_REQUEST_EVENT:
                                                     TCU_MNG_PIN_REQUEST_EVENT Pe = new TCU_MNG_PIN_REQUEST_EVENT(input);
                                                     LogResponse(Pe);
                                                     if (null != hTCU_MNG_PIN_REQUEST_EVENT) hTCU_MNG_PIN_REQUEST_EVENT(Pe);
                                                     continue;
-                                                                            case 0x55:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_CONNECTION_REQUEST_EVENT:
                                                     TCU_MNG_CONNECTION_REQUEST_EVENT Ce = new TCU_MNG_CONNECTION_REQUEST_EVENT(input);
                                                     LogResponse(Ce);
                                                     if (null != hTCU_MNG_CONNECTION_REQUEST_EVENT) hTCU_MNG_CONNECTION_REQUEST_EVENT(Ce);
                                                     continue;
-                                                                            case 0x47:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_CONNECTION_STATUS_EVENT:
                                                     TCU_MNG_CONNECTION_STATUS_EVENT ctrs = new TCU_MNG_CONNECTION_STATUS_EVENT(input);
                                                     LogResponse(ctrs);
                                                     if (null != hTCU_MNG_CONNECTION_STATUS_EVENT) hTCU_MNG_CONNECTION_STATUS_EVENT(ctrs);
                                                     continue;
-                                                                            case 0x46:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT:
                                                     TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT cdrdre = new TCU_MNG_CANCEL_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(input);
                                                     LogResponse(cdrdre);
                                                     continue;
-                                                                            case 0x44:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT:
                                                     TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT drdre = new TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(input);
                                                     LogResponse(drdre);
                                                     if (null != hTCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT) hTCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT(drdre);
                                                     continue;
-                                                                            case 0x43:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT:
                                                     TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT drdce = new TCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT(input);
                                                     LogResponse(drdce);
                                                     if (null != hTCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT) hTCU_MNG_DISCOVER_REMOTE_DEVICE_COMPLETE_EVENT(drdce);
                                                     continue;
-                                                                            case 0x45:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT:
                                                     TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT drse = new TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT(input);
                                                     LogResponse(drse);
                                                     if (null != hTCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT) hTCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT(drse);    
                                                     continue;
-                                                                            case 0x6E:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT:
                                                     TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT rdnane = new TCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT(input);
                                                     LogResponse(rdnane); 
                                                     if (null != hTCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT) hTCU_MNG_REMOTE_DEVICE_NAME_AUTO_NOTIFY_EVENT(rdnane);    
                                                     continue;
-                                                                            case 0x7D:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_SSP_INFO_EVENT:
                                                     if (input.Length < 8)
                                                         continue;
                                                     switch (input[7])
                                                                                 {
-                                                                                    case 0x31:
+                                                                                    case Constant_HciEventOpCodes.HCI_IO_Capability_Request_Event:
                                                     HCI_IO_Capability_Request_Event hciiocre = new HCI_IO_Capability_Request_Event(input);
                                                     LogResponse(hciiocre);
                                                     if (null != hHCI_IO_Capability_Request_Event) hHCI_IO_Capability_Request_Event(hciiocre);    
                                                     continue;
-                                                                                    case 0x32:
+                                                                                    case Constant_HciEventOpCodes.HCI_IO_Capability_Response_Event:
                                                     HCI_IO_Capability_Response_Event iocre = new HCI_IO_Capability_Response_Event(input);
                                                     LogResponse(iocre);
                                                     if (null != hHCI_IO_Capability_Response_Event) hHCI_IO_Capability_Response_Event(iocre);    
                                                     continue;
-                                                                                    case 0x33:
+                                                                                    case Constant_HciEventOpCodes.HCI_IO_User_Confirmation_Request_Event:
                                                     HCI_IO_User_Confirmation_Request_Event iucre = new HCI_IO_User_Confirmation_Request_Event(input);
                                                     LogResponse(iucre);
                                                     if (null != hHCI_IO_User_Confirmation_Request_Event) hHCI_IO_User_Confirmation_Request_Event(iucre);    
                                                     continue;
-                                                                                    case 0x34:
+                                                                                    case Constant_HciEventOpCodes.HCI_IO_User_Passkey_Request_Event:
                                                     HCI_IO_User_Passkey_Request_Event iupre = new HCI_IO_User_Passkey_Request_Event(input);
                                                     LogResponse(iupre);
                                                     if (null != hHCI_IO_User_Passkey_Request_Event) hHCI_IO_User_Passkey_Request_Event(iupre);    
                                                     continue;
-                                                                                    case 0x36:
+                                                                                    case Constant_HciEventOpCodes.HCI_Simple_Pairing_Complete_Event:
                                                     HCI_Simple_Pairing_Complete_Event sipce = new HCI_Simple_Pairing_Complete_Event(input);
                                                     LogResponse(sipce);
                                                     if (null != hHCI_Simple_Pairing_Complete_Event) hHCI_Simple_Pairing_Complete_Event(sipce);    
@@ -321,25 +321,25 @@ namespace VallaVio
                                                     continue;
                                                                                 }
                                             // response to command above
-                                                                            case 0x81:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_INIT_RESP:
                                                     response = new TCU_MNG_INIT_RESP(input);
                                                     break;
-                                                                            case 0x8C:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_SET_SCAN_RESP:
                                                     response = new TCU_MNG_SET_SCAN_RESP(input);
                                                     break;
-                                                                            case 0x89:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_PIN_WRITE_RESP:
                                                     response = new TCU_MNG_PIN_WRITE_RESP(input);
                                                     break;
-                                                                            case 0x93:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_CONNECTION_ACCEPT_RESP:
                                                     response = new TCU_MNG_CONNECTION_ACCEPT_RESP(input);
                                                     break;
-                                                                            case 0x8D:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_READ_RSSI_RESP:
                                                     response = new TCU_MNG_READ_RSSI_RESP(input);
                                                     break;
-                                                                            case 0xF1:
+                                                                            case Constant_BmiOpCodes.TCU_ACCEPT:
                                                     response = new TCU_ACCEPT(input);
                                                     break;
-                                                                            case 0xBD:
+                                                                            case Constant_BmiOpCodes.TCU_MNG_SSP_SET_RESP:
                                                     if (input.Length < 14)
                                                         continue;
                                                     if (input[12] == 0x2B && input[13] == 0x04)

@@ -68,7 +68,7 @@ namespace VallaVio
             Port.DiscardInBuffer();
             Port.DiscardOutBuffer();
 
-            if (recv[0] != 4 || recv[1] != 14 || recv[3] != 4)
+            if (recv[0] != 4 || recv[1] != (byte)GenericHciPacket.Events.Command_Complete || recv[3] != 4)
             {
                 Port.Close();
                 return new RenbeliaError(false, "Unknown response from Renbelia.");

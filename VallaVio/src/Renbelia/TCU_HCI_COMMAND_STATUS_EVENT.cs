@@ -13,7 +13,7 @@ namespace VallaVio
         public TCU_HCI_COMMAND_STATUS_EVENT() : base() { }
         public TCU_HCI_COMMAND_STATUS_EVENT(byte[] data)
         {
-            offset = Init(0x0f, data.Length + 1);
+            offset = Init((byte)Events.Command_Status, data.Length + 1);
             buf[offset] = (byte)data.Length;
             Array.Copy(data, 0, this.buf, offset + 1, data.Length);
 

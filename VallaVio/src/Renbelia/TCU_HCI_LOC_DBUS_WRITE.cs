@@ -11,7 +11,7 @@ namespace VallaVio
             int baseindex = Init(0x03, 0xfc, len);
 
             buf[baseindex + 0] = 0x00;
-            buf[baseindex + 1] = 0xc2;
+            buf[baseindex + 1] = Hci_Information_Id.LocDbusWrite;
             buf[baseindex + 2] = address;
             buf[baseindex + 3] = lsb;
             buf[baseindex + 4] = msb;

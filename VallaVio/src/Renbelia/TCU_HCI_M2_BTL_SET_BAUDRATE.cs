@@ -14,7 +14,7 @@ namespace VallaVio
             VariableData[5] = 0x00;
             VariableData[6] = 0x00;
 
-            base.Init(0x42, VariableData);
+            base.Init(Hci_Information_Id.BtlSetBaudRate, VariableData);
         }
     }// TCU_HCI_M2_BTL_SET_BAUDRATE_REQ
 

@@ -18,7 +18,7 @@ namespace VallaVio
             VariableData[4] = (byte)(Address & 0x00ff);
             VariableData[5] = (byte)(Address >> 8);
 
-            base.Init(0x88, VariableData);
+            base.Init(Hci_Information_Id.BtlGeneralReadEeprom, VariableData);
         }
     }// TCU_HCI_M2_GENERAL_READ_EEPROM_REQ
 

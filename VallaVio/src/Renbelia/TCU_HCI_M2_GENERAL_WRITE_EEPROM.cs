@@ -15,7 +15,7 @@ namespace VallaVio
             VariableData[4] = (byte)(Address & 0x00ff);
             VariableData[5] = (byte)(Address >> 8);
             Array.Copy(Data, 0, VariableData, 6, Data.Length);
-            base.Init(0x89, VariableData);
+            base.Init(Hci_Information_Id.BtlGeneralWriteEeprom, VariableData);
         }
     }// TCU_HCI_M2_GENERAL_WRITE_EEPROM_REQ
 

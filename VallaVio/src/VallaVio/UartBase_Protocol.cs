@@ -82,7 +82,7 @@ namespace VallaVio
 		{
 			if (data.Length != (4)) throw new Exception("Received event length mismatch.");
 
-			int offset = base.Init(0x0E, 5);
+			int offset = base.Init((byte)Events.Command_Complete, 5);
 			buf[offset] = (byte)(data.Length);
 
 			Array.Copy(data, 0, buf, offset + 1, data.Length);
@@ -217,15 +217,15 @@ namespace VallaVio
 		public TCU_HCI_M2_MESSAGE_SET_REQ() : base() { }
 		public void Init(byte information_id)
 		{
-			base.Init(0xA0, information_id);
+			base.Init(Hci_Request_Command_Type.InformationSettingRequestCommand, information_id);
 		}
 		public void Init(byte information_id, byte[] data)
 		{
-			Init(0xA0, information_id, data);
+			Init(Hci_Request_Command_Type.InformationSettingRequestCommand, information_id, data);
 		}
 		public void Init(byte information_id, UInt16 data)
 		{
-			Init(0xA0, information_id, data);
+			Init(Hci_Request_Command_Type.InformationSettingRequestCommand, information_id, data);
 		}
 	}
 	public class TCU_HCI_M2_MESSAGE_GET_REQ : TCU_HCI_M2_MESSAGE_xET_REQ
@@ -233,15 +233,15 @@ namespace VallaVio
 		public TCU_HCI_M2_MESSAGE_GET_REQ() : base() { }
 		public void Init(byte information_id)
 		{
-			base.Init(0xA1, information_id);
+			base.Init(Hci_Request_Command_Type.InformationGettingRequestCommand, information_id);
 		}
 		public void Init(byte information_id, byte[] data)
 		{
-			Init(0xA1, information_id, data);
+			Init(Hci_Request_Command_Type.InformationGettingRequestCommand, information_id, data);
 		}
 		public void Init(byte information_id, UInt16 data)
 		{
-			Init(0xA1, information_id, data);
+			Init(Hci_Request_Command_Type.InformationGettingRequestCommand, information_id, data);
 		}
 	}
 	public class TCU_HCI_M2_MESSAGE_xET_RESP : GenericHciEvent
@@ -262,7 +262,7 @@ namespace VallaVio
 		public TCU_HCI_M2_BTL_SET_I2C_ENABLE_REQ(byte SclFrequencySetting, byte SetSpikeRemovalFilterNumber) : base()
 		{
 			UInt16 value = (UInt16)((SclFrequencySetting << 8) | SetSpikeRemovalFilterNumber);
-			base.Init(0x5B, value);
+			base.Init(Hci_Information_Id.BtlSetI2cEnable, value);
 		}
 	}
 	public class TCU_HCI_M2_BTL_SET_I2C_ENABLE_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
@@ -278,7 +278,7 @@ namespace VallaVio
 			data[0] = EepromDeviceAddress;
 			data[1] = EepromSize;
 			data[2] = ReadStartAddress;
-			base.Init(0x5D, data);
+			base.Init(Hci_Information_Id.BtlGetAlldataReadEeprom, data);
 		}
 	}
 	public class TCU_HCI_M2_BTL_GET_ALLDATA_READ_E2PROM_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
@@ -293,7 +293,7 @@ namespace VallaVio
 			byte[] data = new byte[buf.Length + 1];
 			data[0] = offset;
 			Array.Copy(buf, 0, data, 1, buf.Length);
-			base.Init(0x5E, data);
+			base.Init(Hci_Information_Id.BtlSetWriteRam, data);
 		}
 	}
 	public class TCU_HCI_M2_BTL_SET_WRITE_RAM_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
@@ -310,7 +310,7 @@ namespace VallaVio
 			data[1] = NumberOfWritableInWriteCycle;
 			data[2] = RamStartAddress;
 			data[3] = SizeOfWrite;
-			base.Init(0x5C, data);
+			base.Init(Hci_Information_Id.BtlSetWriteEeprom, data);
 		}
 	}
 	public class TCU_HCI_M2_BTL_SET_WRITE_EEPROM_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
@@ -322,7 +322,7 @@ namespace VallaVio
 	{
 		public TCU_HCI_GET_FIRMWARE_VERSION_REQ() : base()
 		{
-			base.Init(0x0D);
+			base.Init(Hci_Information_Id.GetFirmwareVersion);
 		}
 	}
 	public class TCU_HCI_GET_FIRMWARE_VERSION_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
