@@ -284,13 +284,13 @@ namespace VallaVio {
             bool ret = Uart.Receive(hdr);
             if (!ret) return false;
             int LengthIndicator = (hdr[2] << 16) | (hdr[1] << 8) | (hdr[0]);
-            byte[] hdr2 = new byte[LengthIndicator - 3];
-            ret = Uart.Receive(hdr2);
+            byte[] body = new byte[LengthIndicator - 3];
+            ret = Uart.Receive(body);
             if (!ret)
                 return false;
             b = new byte[LengthIndicator];
             Array.Copy(hdr, b, hdr.Length);
-            Array.Copy(hdr2, 0, b, 3, hdr2.Length);
+            Array.Copy(body, 0, b, 3, body.Length);
 
             DebugByteArray("<--", b, b.Length);
             return true;

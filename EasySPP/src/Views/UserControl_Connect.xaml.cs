@@ -13,12 +13,12 @@ namespace EasySPP
 	public partial class UserControl_Connect : UserControl
 	{
 		// Renbelia Dependancy Property
-		public static readonly DependencyProperty RenbeliaProperty =
+		public static readonly DependencyProperty RenbeliaUIProperty =
 		DependencyProperty.Register("RenbeliaUI", typeof(RenbeliaUI), typeof(UserControl_Connect), new UIPropertyMetadata(null));
 		public RenbeliaUI RenbeliaUI
 		{
-			get { return (RenbeliaUI)GetValue(RenbeliaProperty); }
-			set { SetValue(RenbeliaProperty, value); }
+			get { return (RenbeliaUI)GetValue(RenbeliaUIProperty); }
+			set { SetValue(RenbeliaUIProperty, value); }
 		}
 		public UserControl_Connect()
 		{

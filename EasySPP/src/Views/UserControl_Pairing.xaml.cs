@@ -37,12 +37,12 @@ namespace EasySPP
     }
     public partial class UserControl_PairingSSP : UserControl
     {
-		public static readonly DependencyProperty RenbeliaProperty =
+		public static readonly DependencyProperty RenbeliaUIProperty =
 			DependencyProperty.Register("RenbeliaUI", typeof(RenbeliaUI), typeof(UserControl_PairingSSP), new UIPropertyMetadata(null));
 		public RenbeliaUI RenbeliaUI
 		{
-			get { return (RenbeliaUI)GetValue(RenbeliaProperty); }
-			set { SetValue(RenbeliaProperty, value); }
+			get { return (RenbeliaUI)GetValue(RenbeliaUIProperty); }
+			set { SetValue(RenbeliaUIProperty, value); }
 		}
 
 		public UserControl_PairingSSP()
@@ -64,12 +64,12 @@ namespace EasySPP
 	}
     public partial class UserControl_PairingSspEnter : UserControl
     {
-		public static readonly DependencyProperty RenbeliaProperty =
+		public static readonly DependencyProperty RenbeliaUIProperty =
 			DependencyProperty.Register("RenbeliaUI", typeof(RenbeliaUI), typeof(UserControl_PairingSspEnter), new UIPropertyMetadata(null));
 		public RenbeliaUI RenbeliaUI
 		{
-			get { return (RenbeliaUI)GetValue(RenbeliaProperty); }
-			set { SetValue(RenbeliaProperty, value); }
+			get { return (RenbeliaUI)GetValue(RenbeliaUIProperty); }
+			set { SetValue(RenbeliaUIProperty, value); }
 		}
 
 		public static readonly DependencyProperty PassKeyProperty =

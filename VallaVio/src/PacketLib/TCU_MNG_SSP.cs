@@ -219,13 +219,13 @@ namespace VallaVio
 			int b = 0;
 			Status = new RenbeliaStatus(buf[offset + b]);
 			b++;
-			if (buf[offset + b] != (int)BmiStatus.TCU_RESP) return;
+			if (buf[offset + b] != (int)SspSetRespHciEvent.Length) return;
 			b++;
-			if (buf[offset + b] != (int)BmiMessage.TCU_MNG) return;
+			if (buf[offset + b] != (int)GenericHciPacket.Events.Command_Complete) return;
 			b++;
-			if (buf[offset + b] != (int)BmiPort.PCI_UART) return;
+			if (buf[offset + b] != (int)SspSetRespHciEvent.ParameterLength) return;
 			b++;
-			if (buf[offset + b] != (int)BmiOpCode.WRITE) return;
+			if (buf[offset + b] != (int)SspSetRespHciEvent.NumHciCommandPackets) return;
 			b++;
 			if (buf[offset + b] != OpCode_Low) return;
 			b++;

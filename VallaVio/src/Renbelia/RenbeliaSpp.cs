@@ -169,14 +169,14 @@ namespace VallaVio
                                                     if (null != hTCU_SPP_DISCONNECT_EVENT) hTCU_SPP_DISCONNECT_EVENT(Tsde);
                                                     continue;
                                                                             case Constant_SppOpCodes.TCU_SPP_DATA_RECEIVE_EVENT:
-                                                    TCU_SPP_DATA_RECEIVE_EVENT Tsde1 = new TCU_SPP_DATA_RECEIVE_EVENT(input);
-                                                    LogResponse(Tsde1);
-                                                    if (null != hTCU_SPP_DATA_RECEIVE_EVENT) hTCU_SPP_DATA_RECEIVE_EVENT(Tsde1);
+                                                    TCU_SPP_DATA_RECEIVE_EVENT Tsdre = new TCU_SPP_DATA_RECEIVE_EVENT(input);
+                                                    LogResponse(Tsdre);
+                                                    if (null != hTCU_SPP_DATA_RECEIVE_EVENT) hTCU_SPP_DATA_RECEIVE_EVENT(Tsdre);
                                                     continue;
                                                                             case Constant_SppOpCodes.TCU_SPP_DATA_SEND_EVENT:
-                                                    TCU_SPP_DATA_SEND_EVENT Tsde2 = new TCU_SPP_DATA_SEND_EVENT(input);
-                                                    LogResponse(Tsde2);
-                                                    if (null != hTCU_SPP_DATA_SEND_EVENT) hTCU_SPP_DATA_SEND_EVENT(Tsde2);
+                                                    TCU_SPP_DATA_SEND_EVENT Tsdse = new TCU_SPP_DATA_SEND_EVENT(input);
+                                                    LogResponse(Tsdse);
+                                                    if (null != hTCU_SPP_DATA_SEND_EVENT) hTCU_SPP_DATA_SEND_EVENT(Tsdse);
                                                     continue;
                                             // response to command above
                                                                             case Constant_SppOpCodes.TCU_SPP_SETUP_RESP:
@@ -204,9 +204,9 @@ namespace VallaVio
                                                     switch (input[8]) 
                                                                                 {
                                                                                     case Hci_Information_Id.BtlGeneralReadEeprom:
-                                                    TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT pref00 = new TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT(input);
-                                                    LogResponse(pref00);
-                                                    TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT_Queue.Add(pref00);
+                                                    TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT readEvent = new TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT(input);
+                                                    LogResponse(readEvent);
+                                                    TCU_MNG_M2_GENERAL_READ_EEPROM_EVENT_Queue.Add(readEvent);
                                                     continue;
                                                                                     default:
                                                     UartTransportPacket utp1 = new UartTransportPacket();
@@ -220,9 +220,9 @@ namespace VallaVio
                                                     switch (input[8])
                                                                                 {
                                                                                     case Hci_Information_Id.BtlGeneralWriteEeprom:
-                                                    TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT pWRef = new TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT(input);
-                                                    LogResponse(pWRef);
-                                                    TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT_Queue.Add(pWRef);
+                                                    TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT writeEvent = new TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT(input);
+                                                    LogResponse(writeEvent);
+                                                    TCU_MNG_M2_GENERAL_WRITE_EEPROM_EVENT_Queue.Add(writeEvent);
                                                     continue;
                                                                                     default:
                                                     UartTransportPacket utp2 = new UartTransportPacket();

@@ -3,10 +3,12 @@ namespace VallaVio
     /// <summary>
     /// Header of the HCI Command Complete event inside a TCU_MNG_SSP_SET_RESP (BD address answers)
     /// </summary>
-    public enum BmiStatus { TCU_RESP = 0x0C }          // length of the HCI event
-    public enum BmiMessage { TCU_MNG = 0x0E }          // HCI event code: Command Complete
-    public enum BmiPort { PCI_UART = 0x0A }            // HCI parameter length
-    public enum BmiOpCode { WRITE = 0x01 }             // HCI command packets allowed
+    public enum SspSetRespHciEvent
+    {
+        Length = 0x0C,                  // length of the HCI event
+        ParameterLength = 0x0A,         // HCI parameter length
+        NumHciCommandPackets = 0x01,    // HCI command packets allowed
+    }
 
     /// <summary>
     /// Byte before the information ID of a M2 message

@@ -94,7 +94,7 @@ namespace VallaVio
 	{
 		public TCU_HCI_RESET_REQ() : base()
 		{
-			int offset = base.Init(0x03, 12, 0);
+			base.Init(0x03, 12, 0);
 		}
 	}
 	public class TCU_HCI_RESET_RESP : TCU_HCI_COMMAND_COMPLETE_EVENT
