@@ -1,6 +1,6 @@
 // Stand-in for the Renbelia Bluetooth module (a device: not rebuilt). It simulates the module on a
-// pseudo-terminal and answers the HCI and TCU frames of the VallaVio library in the wire format of
-// PROTOCOL.md, computed from what it receives; its remote devices are simulated too.
+// pseudo-terminal and answers the HCI and TCU frames of the VallaVio library in the library's own wire
+// format, computed from what it receives; its remote devices are simulated too.
 // Closing the port is taken as a power cycle: the module starts again in the HCI phase, and prints "power cycle".
 //
 //   mono RenbeliaModuleStub.exe [--link PATH] [--firmware TEXT] [--address XX:XX:XX:XX:XX:XX]

@@ -7,7 +7,7 @@ using static EasySPP.Tests.Module;
 
 namespace EasySPP.Tests
 {
-    // J19: RenbeliaBle through the stand-in of the native Renbelia50x library, on the module stand-in
+    // RenbeliaBle through the stand-in of the native Renbelia50x library, on the module stand-in
     public class BleTests
     {
         readonly List<string> Log = new List<string>();
@@ -30,7 +30,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J19_DemoAdvertisesAndACentralConnectsSecurelyAndDisconnects()
+        public void DemoAdvertisesAndACentralConnectsSecurelyAndDisconnects()
         {
             var m = new Module();
             string firmware;

@@ -8,7 +8,7 @@ using static EasySPP.Tests.Module;
 
 namespace EasySPP.Tests
 {
-    // The jobs of JOBS.md through the library calls RenbeliaUI makes, in its order, on the module stand-in
+    // The program's jobs through the library calls RenbeliaUI makes, in its order, on the module stand-in
     public class LibraryJobTests
     {
         static readonly RenbeliaStatus.ErrorCode Successful = RenbeliaStatus.ErrorCode.Successful;
@@ -17,7 +17,7 @@ namespace EasySPP.Tests
         [InlineData("9.00.62P-07", "9.00.62P-07", 203)]
         [InlineData("8.00.72A-01 ROM=500", "8.00.72A-01 ROM=500", 500)]
         [InlineData("7.77.77X-00", "7.77.77X-00 (unknown)", 0)]
-        public void J1_CheckAndSelectFindTheModuleItsFirmwareAndAddress(string firmware, string shown, int version)
+        public void CheckAndSelectFindTheModuleItsFirmwareAndAddress(string firmware, string shown, int version)
         {
             var m = new Module("--firmware", firmware, "--address", "00:1B:DC:0F:00:99");
 
@@ -32,7 +32,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J2_InitWritesTheAddressAndUpdateInEepromKeepsItForTheNextSelect()
+        public void InitWritesTheAddressAndUpdateInEepromKeepsItForTheNextSelect()
         {
             var m = new Module();
             string firmware;
@@ -55,7 +55,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J3_PageScanLetsAnIncomingConnectionIn()
+        public void PageScanLetsAnIncomingConnectionIn()
         {
             var m = Initialised("--incoming", "00:1B:DC:00:00:02");
 
@@ -68,7 +68,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J4_ScanFindsTheDevicesWithTheirNamesAndCanBeAborted()
+        public void ScanFindsTheDevicesWithTheirNamesAndCanBeAborted()
         {
             var m = Initialised();
 
@@ -92,7 +92,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J5_ConnectUsesTheDiscoveredChannelAndTheKeptLinkKeySparesPairing()
+        public void ConnectUsesTheDiscoveredChannelAndTheKeptLinkKeySparesPairing()
         {
             var m = Initialised();
 
@@ -120,7 +120,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J6_PinPairingFailsOnAWrongPinAndSucceedsOnTheRightOne()
+        public void PinPairingFailsOnAWrongPinAndSucceedsOnTheRightOne()
         {
             var m = Initialised();
 
@@ -143,7 +143,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J7_SspPairingRejectedByTheUserFailsAndAPasskeyIsChecked()
+        public void SspPairingRejectedByTheUserFailsAndAPasskeyIsChecked()
         {
             var m = Initialised("--incoming", "00:1B:DC:00:00:03");
 
@@ -175,7 +175,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J8_IncomingConnectionIsAcceptedAndPairedOnceThenTheStoredKeySuffices()
+        public void IncomingConnectionIsAcceptedAndPairedOnceThenTheStoredKeySuffices()
         {
             var m = Initialised("--incoming", "00:1B:DC:00:00:01");
 
@@ -195,7 +195,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J9_DataLongerThanOneTransferComesBackWholeAndInOrder()
+        public void DataLongerThanOneTransferComesBackWholeAndInOrder()
         {
             var m = Initialised();
             m.ConnectPhone();
@@ -220,7 +220,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J10_DisconnectEndsTheSppAndTheManagementConnection()
+        public void DisconnectEndsTheSppAndTheManagementConnection()
         {
             var m = Initialised();
             m.ConnectPhone();
@@ -234,7 +234,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J11_RssiOfTheConnectedDevice()
+        public void RssiOfTheConnectedDevice()
         {
             var m = Initialised();
             m.ConnectPhone();
@@ -246,7 +246,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J12_CustomCommandsGoToHciBeforeInitAndToTcuAfter()
+        public void CustomCommandsGoToHciBeforeInitAndToTcuAfter()
         {
             var m = new Module();
             string firmware;
@@ -266,7 +266,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J13_ChangeBaudrate()
+        public void ChangeBaudrate()
         {
             var m = new Module();
             string firmware;
@@ -278,7 +278,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J17_EepromWrittenIsReadBackThroughHciAndTcu()
+        public void EepromWrittenIsReadBackThroughHciAndTcu()
         {
             var m = new Module();
             string firmware;
@@ -302,7 +302,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J18_HciAndTcuMaintenance()
+        public void HciAndTcuMaintenance()
         {
             var m = new Module();
             string firmware;

@@ -25,7 +25,7 @@ namespace EasySPP.Tests
         }
 
         [Fact]
-        public void J14_DevicesAndSettingsAreKeptPerModule()
+        public void DevicesAndSettingsAreKeptPerModule()
         {
             var key = new LinkKey("00:11:22:33:44:55:66:77:88:99:AA:BB:CC:DD:EE:FF");
             var devices = new BindingList<Entry> { new Entry(Module.Sensor, "Sensor", key), new Entry(Module.Phone, "Phone") };

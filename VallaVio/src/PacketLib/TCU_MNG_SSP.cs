@@ -11,7 +11,6 @@ namespace VallaVio
 
 
 
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_Capability_Response_Event START}
   public class HCI_IO_Capability_Response_Event : BmiAnswerPacket {
 
 		public byte Op_Code { get; private set; }
@@ -60,10 +59,8 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_Capability_Response_Event END}
 
 
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_User_Confirmation_Request_Event START}
   public class HCI_IO_User_Confirmation_Request_Event : BmiAnswerPacket {
 
 		public byte Op_Code { get; private set; }
@@ -104,10 +101,8 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_User_Confirmation_Request_Event END}
 
 
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_User_Passkey_Request_Event START}
   public class HCI_IO_User_Passkey_Request_Event : BmiAnswerPacket {
 
 		public byte Op_Code { get; private set; }
@@ -144,10 +139,8 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_IO_User_Passkey_Request_Event END}
 
 
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_Simple_Pairing_Complete_Event START}
   public class HCI_Simple_Pairing_Complete_Event : BmiAnswerPacket {
 
 		public byte Op_Code { get; private set; }
@@ -188,7 +181,6 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralEvent HCI_Simple_Pairing_Complete_Event END}
 
 
 	public class TCU_MNG_SSP_SET_RESP : BmiAnswerPacket {
@@ -250,7 +242,6 @@ namespace VallaVio
 	}
 
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Reply : BmiPacket {
     // 'IO_Capability' is an ENUM:
     //    HCI_IO_CAPABILITY_DISPLAY_ONLY 0x00
@@ -312,9 +303,7 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Negative_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Negative_Reply : BmiPacket {
 
     private BdAddress Bd_Addr;
@@ -351,9 +340,7 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_IO_Capability_Request_Negative_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply : BmiPacket {
 
     private BdAddress Bd_Addr;
@@ -396,9 +383,7 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Negative_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Negative_Reply : BmiPacket {
 
     private BdAddress Bd_Addr;
@@ -429,9 +414,7 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Passkey_Request_Negative_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Request_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Request_Reply : BmiPacket {
 
     private BdAddress Bd_Addr;
@@ -462,9 +445,7 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Negative_Reply START}
   public class TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Negative_Reply : BmiPacket {
 
     private BdAddress Bd_Addr;
@@ -495,12 +476,10 @@ namespace VallaVio
       };
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralRequest TCU_MNG_SSP_SET_REQ_HCI_User_Confirmation_Negative_Reply END}
 
 
 
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply ()
@@ -513,9 +492,7 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply ()
@@ -528,9 +505,7 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_IO_Capability_Request_Negative_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply ()
@@ -543,9 +518,7 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply ()
@@ -558,9 +531,7 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Confirmation_Request_Negative_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply ()
@@ -573,9 +544,7 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Reply END}
 
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply START}
   public class TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply : TCU_MNG_SSP_SET_RESP {
 
     public TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply ()
@@ -588,6 +557,5 @@ namespace VallaVio
 		{
     }
   }
-  //{=Renbelia TCU_MNG_SSP CentralAnswer TCU_MNG_SSP_SET_RESP_HCI_User_Passkey_Request_Negative_Reply END}
 
 }

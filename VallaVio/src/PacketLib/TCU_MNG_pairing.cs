@@ -5,7 +5,6 @@ using System.Text;
 
 namespace VallaVio
 {
-  //{=Renbelia TCU_MNG_pairing CentralEvent _PIN_INIT_DEVICE_PASSKEY_REQUEST_EVENT START}
   public class TCU_MNG_PIN_REQUEST_EVENT : BmiAnswerPacket {
 
     public BdAddress Bd_addr { get; private set; }
@@ -42,12 +41,10 @@ namespace VallaVio
       return ret;
     }
   }
-  //{=Renbelia TCU_MNG_pairing CentralEvent _PIN_INIT_DEVICE_PASSKEY_REQUEST_EVENT END}
 
 
 
 
-  //{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_PIN_WRITE_REQ START}
   public class TCU_MNG_PIN_WRITE_REQ : BmiPacket {
 
 		private BdAddress Bd_Addr;
@@ -92,12 +89,10 @@ namespace VallaVio
       return ret;
     }
 	}
-  //{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_PIN_WRITE_REQ END}
 
 
 
 
-	//{=Renbelia TCU_MNG_pairing CentralAnswer TCU_MNG_PIN_WRITE_RESP START}
 	public class TCU_MNG_PIN_WRITE_RESP : BmiAnswerPacket {
 
 		public RenbeliaStatus Status { get; private set; }
@@ -129,12 +124,10 @@ namespace VallaVio
 			};
 		}
 	}
-	//{=Renbelia TCU_MNG_pairing CentralAnswer TCU_MNG_PIN_WRITE_RESP END}
 
 
 
 
-  //{=Renbelia TCU_MNG_pairing CentralEvent TCU_MNG_CONNECTION_REQUEST_EVENT START}
   public class TCU_MNG_CONNECTION_REQUEST_EVENT : BmiAnswerPacket {
 
     public BdAddress Bd_addr { get; private set; }
@@ -160,12 +153,10 @@ namespace VallaVio
       return new List<string>() {"Bd_addr: " + Bd_addr.ToString(), "Class_of_Device: " + string.Format("0x{0:x6}", Class_of_Device)};
     }
   }
-  //{=Renbelia TCU_MNG_pairing CentralEvent TCU_MNG_CONNECTION_REQUEST_EVENT END}
 
 
 
 
-  //{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_CONNECTION_ACCEPT_REQ START}
   public class TCU_MNG_CONNECTION_ACCEPT_REQ : BmiPacket {
 
     private byte Response_Type;
@@ -214,10 +205,8 @@ namespace VallaVio
       return ret;
     }
   }
-  //{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_CONNECTION_ACCEPT_REQ END}
 
 
-	//{=Renbelia TCU_MNG_pairing CentralAnswer TCU_MNG_CONNECTION_ACCEPT_RESP START}
 	public class TCU_MNG_CONNECTION_ACCEPT_RESP : BmiAnswerPacket {
 		public RenbeliaStatus Status { get; private set; }
 
@@ -243,12 +232,10 @@ namespace VallaVio
 			};
 		}
 	}
-	//{=Renbelia TCU_MNG_pairing CentralAnswer TCU_MNG_CONNECTION_ACCEPT_RESP END}
 
 
 
 
-	//{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_REMOTE_CONNECT_CANCEL_REQ START}
 	public class TCU_MNG_REMOTE_CONNECT_CANCEL_REQ : BmiPacket {
 	
 		public TCU_MNG_REMOTE_CONNECT_CANCEL_REQ()
@@ -262,10 +249,8 @@ namespace VallaVio
 	  	return ret;
 		}
 	}
-	//{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_REMOTE_CONNECT_CANCEL_REQ END}
 
 
-	//{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_READ_RSSI_REQ START}
 	public class TCU_MNG_READ_RSSI_REQ : BmiPacket {
 
 		private BdAddress Bd_Addr;
@@ -289,5 +274,4 @@ namespace VallaVio
 			};
 		}
 	}
-	//{=Renbelia TCU_MNG_pairing CentralRequest TCU_MNG_READ_RSSI_REQ END}
 }

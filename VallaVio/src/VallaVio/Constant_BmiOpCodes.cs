@@ -1,7 +1,7 @@
 namespace VallaVio
 {
     /// <summary>
-    /// Renbelia Library計Bluetooth Management-Command/Event-OpCode
+    /// Renbelia Library: Bluetooth Management-Command/Event-OpCode
     /// </summary>
     public static class Constant_BmiOpCodes
     {
@@ -68,7 +68,7 @@ namespace VallaVio
         public const byte TCU_MNG_DISCOVER_REMOTE_DEVICE_RESULT_EVENT = 0x44;
         #endregion
 
-        #region TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT -E
+        #region TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT E
         /// <summary>
         /// TCU management discover remote service event base code
         /// </summary>

@@ -3,7 +3,7 @@ using System;
 namespace VallaVio
 {
     /// <summary>
-    /// ¿7FD_divH:F±d䅤L.
+    /// Renbelia Library: TCU frame constants
     /// </summary>
     public static class Constants
     {

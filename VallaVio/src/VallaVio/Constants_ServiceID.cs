@@ -3,7 +3,7 @@ using System;
 namespace VallaVio
 {
     /// <summary>
-    /// ¿Renbelia Library计Command/Response & Event Service ID
+    /// Renbelia Library: Command/Response & Event Service ID
     /// </summary>
     public static class Constants_ServiceID
     {
@@ -13,12 +13,12 @@ namespace VallaVio
         public const Byte BluetoothManagementInterface = 0xE1;
 
         /// <summary>
-        /// OpCode Base: RFCOMM - Spp¿7BD_ (0xE5)
+        /// OpCode Base: RFCOMM - Spp (0xE5)
         /// </summary>
         public const Byte SPP = 0xE5;
 
         /// <summary>
-        /// OpCode Base: OpenUI - Vendor¿7BD_ (0xEF)
+        /// OpCode Base: OpenUI - Vendor (0xEF)
         /// </summary>
         public const Byte Vendor = 0xEF;
     }
