@@ -76,7 +76,7 @@ namespace VallaVio
                     {
                         byte info_id = data[7];
 
-                        if (info_id == 0x83)
+                        if (info_id == Hci_Information_Id.BtlEepromWriteProtectionEnable)
                             response = new TCU_HCI_M2_BTL_EEPROM_WRITE_ENABLE_RESP(data);
 
                         else if (info_id == Hci_Information_Id.BtlSetI2cEnable)

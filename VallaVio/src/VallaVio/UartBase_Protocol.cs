@@ -338,7 +338,7 @@ namespace VallaVio
 	{
 		public TCU_HCI_M2_BTL_EEPROM_WRITE_ENABLE_REQ() : base()
 		{
-			base.Init(0x83);
+			base.Init(Hci_Information_Id.BtlEepromWriteProtectionEnable);
 		}
 	}
 	public class TCU_HCI_M2_BTL_EEPROM_WRITE_ENABLE_RESP : TCU_HCI_M2_MESSAGE_xET_RESP
