@@ -49,6 +49,7 @@ namespace EasySPP.Tests
             Assert.Equal(chosen.ToString(), m.Select(out firmware).ToString());
 
             m.Init(chosen);
+            Ok(m.Spp.TCU_MNG_INIT_REQ("Lötstation"));
             Assert.True(m.Logged("<-- TCU_MNG_INIT_RESP Status: successful (0x00), BD addr: 00:1B:DC:0F:00:42"));
             Assert.True(m.Logged("<-- TCU_MNG_STANDARD_HCI_SET_RESP_Write_Class_of_Device"));
             Assert.True(m.Logged("<-- TCU_SPP_SETUP_RESP"));
@@ -124,14 +125,18 @@ namespace EasySPP.Tests
         {
             var m = Initialised();
 
-            Ok(m.Spp.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(Sensor, new LinkKey()));
-            var request = m.Next<TCU_MNG_PIN_REQUEST_EVENT>();
-            Assert.Equal("Sensor", request.Device_Name);
-            Ok(m.Spp.TCU_MNG_PIN_WRITE_REQ(request.Bd_addr, "0000"));
-            var failed = m.Next<TCU_MNG_CONNECTION_STATUS_EVENT>();
-            Assert.True(failed.Status.IsEqual(RenbeliaStatus.ErrorCode.PinCodeFailure));
-            Assert.Equal(RenbeliaConnectionStatus.Code.ConnectionFailure, failed.Connection_Status.Status);
-            Assert.False(m.Next<TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT>().Status.IsEqual(Successful));
+            // a PIN may hold characters of more than one UTF-8 byte
+            foreach (string wrong in new[] { "0000", "12ä4" })
+            {
+                Ok(m.Spp.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(Sensor, new LinkKey()));
+                var request = m.Next<TCU_MNG_PIN_REQUEST_EVENT>();
+                Assert.Equal("Sensor", request.Device_Name);
+                Ok(m.Spp.TCU_MNG_PIN_WRITE_REQ(request.Bd_addr, wrong));
+                var failed = m.Next<TCU_MNG_CONNECTION_STATUS_EVENT>();
+                Assert.True(failed.Status.IsEqual(RenbeliaStatus.ErrorCode.PinCodeFailure));
+                Assert.Equal(RenbeliaConnectionStatus.Code.ConnectionFailure, failed.Connection_Status.Status);
+                Assert.False(m.Next<TCU_MNG_DISCOVER_REMOTE_SERVICE_EVENT>().Status.IsEqual(Successful));
+            }
 
             Ok(m.Spp.TCU_MNG_DISCOVER_REMOTE_SERVICE_REQ(Sensor, new LinkKey()));
             Ok(m.Spp.TCU_MNG_PIN_WRITE_REQ(m.Next<TCU_MNG_PIN_REQUEST_EVENT>().Bd_addr, "1234"));

@@ -107,6 +107,8 @@ namespace VallaVio {
                     if (!Monitor.TryEnter(thisLock))
                     {
                         ReceiveQueue.Add(b);
+                        // the lock holder may have cleaned up already: then the event worker takes the frame
+                        EvtQueue.Add(null);
                     } else
                     {
                         EvtQueue.Add(b);
@@ -132,7 +134,8 @@ namespace VallaVio {
 					{
 						lock (thisLock)
 						{
-							Renbelia50xProcess(b);
+							if (b != null || ReceiveQueue.TryTake(out b))
+								Renbelia50xProcess(b);
 							Cleanup();
 						}
 					}

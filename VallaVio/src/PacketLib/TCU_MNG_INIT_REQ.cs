@@ -25,7 +25,7 @@ namespace VallaVio
             buf[offset] = Supported_Profiles;
             buf[offset + 1] = 0; // don't save pairing information for safety
             buf[offset + 2] = (byte)Length_of_Device_Name;
-            Encoding.UTF8.GetBytes(Device_Name, 0, Length_of_Device_Name, buf, offset + 3);
+            Encoding.UTF8.GetBytes(Device_Name, 0, Device_Name.Length, buf, offset + 3);
         }
 
         public override List<string> Debug() {

@@ -372,7 +372,7 @@ namespace VallaVio
       b++;
 			buf[offset+b] = (byte)((PassKey>>16) & 0xFF);
       b++;
-			buf[offset+b] = (byte)((PassKey>>23) & 0xFF);
+			buf[offset+b] = (byte)((PassKey>>24) & 0xFF);
       b++;
     }
 

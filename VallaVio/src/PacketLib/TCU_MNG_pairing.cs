@@ -71,7 +71,7 @@ namespace VallaVio
 			b++;
 
 			// PIN_Code can't be longer than 16 chars
-			Encoding.UTF8.GetBytes (PIN_Code, 0, Length_of_PIN_Code, buf, b);
+			Encoding.UTF8.GetBytes (PIN_Code, 0, PIN_Code.Length, buf, b);
     }
 
     public override List<string> Debug() {

@@ -8,7 +8,7 @@ namespace VallaVio
 			if (data.Length - Constants.HEADER_LEN != 0)
 				return;
 
-			offset = Initialise(0);
+			offset = Initialise(data);
 
 			if (offset < 0)
 				return;
