@@ -581,6 +581,10 @@ namespace EasySPP
         VallaVio.RenbeliaError ret;
         if (Update)
         { ret = RenbeliaHci.UpdateAddress(addr);
+          if (!ret.Code)
+          { UpdateState(RenbeliaEvent.CmdFail, ret.Msg);
+            return;
+          }
         }
         ret = RenbeliaHci.Init(addr);
         if (!ret.Code)
@@ -883,6 +887,10 @@ namespace EasySPP
     public bool ChangeBaudrate()
     {
       var ret = RenbeliaHci.TCU_HCI_M2_BTL_SET_BAUDRATE();
+      if (!ret.Code)
+      { updateStatusBar (ret.Msg);
+        return false;
+      }
       return true;
     }
 
